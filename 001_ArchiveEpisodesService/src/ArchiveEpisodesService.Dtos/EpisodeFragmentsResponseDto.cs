@@ -1,0 +1,9 @@
+using System.Collections.Generic;
+
+namespace ArchiveEpisodesService.Dtos
+{
+    public class EpisodeFragmentsResponseDto
+    {
+        public List<EpisodeFragmentDto> EpisodeFragments { get; set; }
+    }
+}

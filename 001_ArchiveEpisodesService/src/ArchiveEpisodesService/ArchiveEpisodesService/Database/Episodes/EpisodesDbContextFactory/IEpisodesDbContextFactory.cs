@@ -1,0 +1,7 @@
+namespace ArchiveEpisodesService.Database
+{
+    public interface IEpisodesDbContextFactory
+    {
+        EpisodeDbContext Create(string episodesDbName);
+    }
+}

@@ -1,0 +1,10 @@
+using ArchiveEpisodesService.Dtos;
+using System;
+
+namespace ArchiveEpisodesService.Services
+{
+    public interface IEpisodeQueueStatusProvider
+    {
+        ServerQueueStatusResponseDto GetQueueStatusForServer(Guid serverId);
+    }
+}

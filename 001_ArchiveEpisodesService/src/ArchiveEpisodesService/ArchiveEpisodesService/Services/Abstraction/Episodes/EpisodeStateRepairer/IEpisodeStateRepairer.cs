@@ -1,0 +1,9 @@
+using System.Threading.Tasks;
+
+namespace ArchiveEpisodesService.Services
+{
+    public interface IEpisodeStateRepairer
+    {
+        Task SetCorrectStateForEpisodesAsync();
+    }
+}

@@ -1,0 +1,11 @@
+using ArchiveEpisodesService.Archive.Configuration;
+using ArchiveEpisodesService.Database.Episodes;
+using System.Threading.Tasks;
+
+namespace ArchiveEpisodesService.Services
+{
+    public interface IEpisodesDatabaseCreator
+    {
+        Task<(bool success, string message)> TryCreateDbOnDriveAsync(ArchiveStorageDriveConfiguration driveConfiguration);
+    }
+}

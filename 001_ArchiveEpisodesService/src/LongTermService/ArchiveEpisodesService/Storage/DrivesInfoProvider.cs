@@ -1,0 +1,25 @@
+using System.Collections.Generic;
+using System.Management;
+using System.IO;
+
+namespace ArchiveEpisodesService.Storage
+{
+    internal class DrivesInfoProvider : IDrivesInfoProvider
+    {
+        public IEnumerable<DriveInfo> GetAvailableDrives()
+        {
+            SelectQuery sq = new SelectQuery($"Win32_Volume");
+            using (ManagementObjectSearcher searcher = new ManagementObjectSearcher(sq))
+            {
+                foreach (var di in searcher.Get())
+                {
+                    string driveLetter = di.Properties["DriveLetter"].Value as string;
+                    if (!string.IsNullOrWhiteSpace(driveLetter))
+                    {
+                        yield return new DriveInfo(driveLetter);
+                    }
+                }
+            }
+        }
+    }
+}

@@ -1,0 +1,7 @@
+namespace ArchiveEpisodesService.Archive
+{
+    public interface IArchiveStorageConfigurationChangeDetector
+    {
+        void CheckIfArchiveStorageConfigurationChanged();
+    }
+}

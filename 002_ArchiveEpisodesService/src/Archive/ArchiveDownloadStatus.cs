@@ -1,0 +1,14 @@
+namespace ArchiveEpisodesService;
+
+/// <summary>
+/// Статус загрузки пакетного экспорта
+/// </summary>
+public enum EpisodeDownloadStatus
+{
+    InProcess,
+    EndOfEpisode,
+    DownloadCancelled,
+    ConnectionLost,
+    UnknownError,
+    EpisodeNotFound
+}

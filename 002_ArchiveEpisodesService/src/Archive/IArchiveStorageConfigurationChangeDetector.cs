@@ -1,0 +1,6 @@
+namespace ArchiveEpisodesService.Archive;
+
+public interface IArchiveStorageConfigurationChangeDetector
+{
+    void CheckIfArchiveStorageConfigurationChanged();
+}

@@ -1,0 +1,11 @@
+using System;
+using System.Threading.Tasks;
+using ArchiveEpisodesService.Models;
+
+namespace ArchiveEpisodesService.Database;
+
+internal interface IMigrationRepository
+{
+    Task AddAsync(MigrationData migrationData);
+    Task<MigrationData?> GetLatestMigrationAsync(Guid systemId);
+}

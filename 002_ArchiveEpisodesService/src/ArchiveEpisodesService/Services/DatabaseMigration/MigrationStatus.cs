@@ -1,0 +1,10 @@
+namespace ArchiveEpisodesService.Services.DatabaseMigration;
+
+public enum MigrationStatus
+{
+    Completed,
+    Error,
+    InProgress,
+    NotStarted,
+    DriveNotConfigured
+}

@@ -1,0 +1,14 @@
+using ArchiveEpisodesService.Dtos;
+using AutoMapper;
+using LongTermArchiveService.Archive.Archiving;
+
+namespace ArchiveEpisodesService.AutoMapProfiles
+{
+    public class ArchiveFramesReceiverParamsProfile : Profile
+    {
+        public ArchiveFramesReceiverParamsProfile()
+        {
+            CreateMap<ArchiveFramesReceiverParamsDto, ArchiveFramesReceiverParams>();
+        }
+    }
+}

@@ -1,0 +1,9 @@
+namespace ArchiveEpisodesService.Database.Episodes;
+
+public enum EpisodesDbStatus
+{
+    Ready,
+    Stopped,
+    Initializing,
+    ErrorDuringInitialization
+}

@@ -1,0 +1,11 @@
+using ArchiveEpisodesService.Database.Episodes;
+
+namespace ArchiveEpisodesService.Database;
+
+/// <summary>
+/// Фабрика для создания контекста для эпизодов
+/// </summary>
+public interface IEpisodesDbContextFactory
+{
+	EpisodeDbContext Create(string episodesDbName);
+}

@@ -1,0 +1,15 @@
+using ArchiveEpisodesService.Dtos;
+using System.Threading.Tasks;
+
+
+namespace EpisodeQueueResolution
+{
+
+
+    public interface IPasswordChanger
+    {
+        Task ChangePassword(ChangePasswordDto dto);
+    }
+
+
+}

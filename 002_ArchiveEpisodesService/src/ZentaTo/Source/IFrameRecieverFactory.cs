@@ -1,0 +1,9 @@
+using LongTermArchiveService.Archive.NewArchive;
+
+namespace ArchiveHosting
+{
+    public interface IArchiveStorageConfigurationWatcher
+    {
+        void CheckIfArchiveStorageConfigurationChanged();
+    }
+}

@@ -1,0 +1,8 @@
+namespace ArchiveEpisodesService.Exceptions;
+
+public class EpisodeNotFoundException : Exception
+{
+    public EpisodeNotFoundException()
+    {
+    }
+}
