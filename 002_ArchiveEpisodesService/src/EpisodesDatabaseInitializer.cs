@@ -52,7 +52,7 @@ namespace ArchiveEpisodesService.Database.Episodes
             }
 
             var isInitializeOk = await TryCreateEpisodesDbOnDriveAsync(driveConfiguration);
-            return isInitializeOk ? EpisodesDbStatus.Ready : EpisodesDbStatus.ConnectionError;
+            return isInitializeOk ? EpisodesDbStatus.Ready : EpisodesDbStatus.ErrorDuringInitialization;
         }
 
         private bool TryPingDatabase(string episodesDriveEpisodesDbName)

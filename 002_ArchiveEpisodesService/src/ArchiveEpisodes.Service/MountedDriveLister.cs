@@ -2,13 +2,14 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Text.RegularExpressions;
-using NKs9yrBpZ5yTJEaYVYG;
+using ArchiveEpisodesService.Storage;
+using ArchiveEpisodesService.Utils;
 
 namespace ArchiveEpisodes.Service;
 
-internal class MountedDriveLister : DriveListerBase
+internal class MountedDriveLister : IDrivesInfoProvider
 {
-    private readonly ICommandRunner _commandExecutor;
+    private readonly IProcessService _commandExecutor;
     private readonly List<string> _diskMountPoints = ["/", "/boot"];
     private readonly List<string> _diskMountPointsFilesystems = ["ext2", "ext3", "ext4", "btrfs", "reiserfs", "ntfs", "fuseblk"];
 
@@ -16,12 +17,12 @@ internal class MountedDriveLister : DriveListerBase
 		@"TARGET=""(?<TARGET>.*?)"".*SOURCE=""(?<SOURCE>/dev/.*?)"".*FSTYPE=""(?<FSTYPE>.*?)""",
 		RegexOptions.Compiled | RegexOptions.IgnoreCase | RegexOptions.CultureInvariant);
 
-    public MountedDriveLister(ICommandRunner linuxCommandExecutor)
+    public MountedDriveLister(IProcessService linuxCommandExecutor)
     {
         _commandExecutor = linuxCommandExecutor;
     }
 
-	public IEnumerable<DriveInfo> GetReadyDrives()
+	public IEnumerable<DriveInfo> GetAvailableDrives()
 	{
 		var drives = OperatingSystem.IsWindows() ? DriveInfo.GetDrives() : GetMounts();
 
@@ -65,7 +66,7 @@ internal class MountedDriveLister : DriveListerBase
     {
 	    string output;
 
-	    _commandExecutor.ExecuteLinuxShellCommand("findmnt", "-P", 120_000, out output);
+	    _commandExecutor.LaunchProcessSilently("findmnt", "-P", 120_000, out output);
 	    var mounts = output.Split([Environment.NewLine], StringSplitOptions.RemoveEmptyEntries);
 	    return mounts;
     }

@@ -4,7 +4,7 @@ using ArchiveEpisodesService.Dtos;
 using ArchiveEpisodesService.Models;
 using ArchiveEpisodesService.Services;
 using Microsoft.AspNetCore.Mvc;
-using Services.Common.Authorization;
+using ArchiveEpisodesService.Authorization;
 using Swashbuckle.AspNetCore.Annotations;
 
 namespace ArchiveEpisodesService.Controllers

@@ -10,7 +10,7 @@ using System.Collections.Generic;
 using ArchiveEpisodesService.Archive.ClientServer;
 using AutoMapper;
 using LongTermArchiveService.Archive.Archiving;
-using Services.Common.Authorization;
+using ArchiveEpisodesService.Authorization;
 
 namespace ArchiveEpisodesService.Controllers
 {

@@ -1,5 +1,5 @@
 using Microsoft.AspNetCore.Mvc;
-using Services.Common.Authorization;
+using ArchiveEpisodesService.Authorization;
 using Swashbuckle.AspNetCore.Annotations;
 
 namespace ArchiveEpisodesService.Controllers

@@ -3,7 +3,7 @@ using ArchiveEpisodesService.Database;
 using ArchiveEpisodesService.Dtos;
 using ArchiveEpisodesService.Services;
 using Microsoft.AspNetCore.Mvc;
-using Services.Common.Authorization;
+using ArchiveEpisodesService.Authorization;
 using Swashbuckle.AspNetCore.Annotations;
 
 namespace ArchiveEpisodesService.Controllers

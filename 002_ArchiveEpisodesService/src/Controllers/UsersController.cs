@@ -2,7 +2,7 @@ using System.Threading.Tasks;
 using ArchiveEpisodesService.Dtos;
 using ArchiveEpisodesService.Services;
 using Microsoft.AspNetCore.Mvc;
-using Services.Common.Authorization;
+using ArchiveEpisodesService.Authorization;
 
 namespace ArchiveEpisodesService.Controllers
 {

@@ -1,19 +1,20 @@
 using System.Threading;
+using ArchiveEpisodesService.Archive;
 using LongTermArchiveService.Archive.Archiving;
 
 namespace ArchiveHosting
 {
-    internal class ArchiveFramesReceiverFactory : ArchiveFramesReceiverFactoryBase
+    internal class ArchiveFramesReadEnumeratorFactory : IArchiveFramesReadEnumeratorFactory
     {
-        private readonly NLUt99ESIEphwgtomFR.ArchiveServiceOptions _archive;
-        public ArchiveFramesReceiverFactory(NLUt99ESIEphwgtomFR.ArchiveServiceOptions archive)
+        private readonly IArchiveReader _archive;
+        public ArchiveFramesReadEnumeratorFactory(IArchiveReader archive)
         {
             _archive = archive;
         }
-        public ArchiveReceiverResult CreateReceiver(ArchiveFramesReceiverParams
+        public IArchiveFramesReadEnumerator CreateArchiveFramesReaderEnumerator(ArchiveFramesReceiverParams
                 camSettings, int frameQueueRetryDelayMs, LongTermArchiveService.Archive.NewArchive.ArchiveTypes recordType, CancellationToken token)
         {
-            var frameReceiver = new ArchiveFramesReceiver(_archive, camSettings, frameQueueRetryDelayMs, recordType, token);
+            var frameReceiver = new ArchiveFramesReadEnumerator(_archive, camSettings, frameQueueRetryDelayMs, recordType, token);
             return frameReceiver;
         }
     }

@@ -3,7 +3,10 @@ using System.Collections.Generic;
 using System.IO;
 using System.Threading;
 using System.Threading.Tasks;
+using ArchiveEpisodesService.Archive;
 using ArchiveEpisodesService.Archive.Configuration;
+using ArchiveEpisodesService.Archive.FakeServices;
+using ArchiveEpisodesService.Storage;
 using AutoMapper;
 using LongTermArchiveService.Archive.Archiving;
 using LongTermArchiveService.Archive.Config;
@@ -14,26 +17,26 @@ using ArchiveEpisodesService.Database;
 
 namespace ArchiveHosting
 {
-    public class ArchiveEpisodesHostedService : IHostedService
+    public class ArchiveEngine : IHostedService
     {
         private readonly SemaphoreSlim _configCheckLock = new SemaphoreSlim(1, 1);
         private readonly IServiceProvider _serviceProvider;
-        private readonly StorageConfigurationProvider _archiveStorageConfigurationProvider;
-        private readonly ArchiveJobService _archive;
-        private readonly CommonConfigSource _ipCameraSource;
+        private readonly IArchiveStorageConfigurationProvider _archiveStorageConfigurationProvider;
+        private readonly ILocalArchive _archive;
+        private readonly IDrivesInfoProvider _drivesInfoProvider;
         private readonly IMapper _mapper;
         private readonly ILogger _logger;
         private ArchiveStorageDriveConfiguration _currentArchiveStorageConfiguration =
             ArchiveStorageDriveConfiguration.Empty;
 
-        public ArchiveEpisodesHostedService(IServiceProvider serviceProvider,
-            StorageConfigurationProvider archiveStorageConfigurationProvider,
-            CommonConfigSource ipCameraSource,
-            ArchiveJobService archive, IMapper mapper, ILogger logger)
+        public ArchiveEngine(IServiceProvider serviceProvider,
+            IArchiveStorageConfigurationProvider archiveStorageConfigurationProvider,
+            IDrivesInfoProvider drivesInfoProvider,
+            ILocalArchive archive, IMapper mapper, ILogger logger)
         {
             _serviceProvider = serviceProvider;
             _archiveStorageConfigurationProvider = archiveStorageConfigurationProvider;
-            _ipCameraSource = ipCameraSource;
+            _drivesInfoProvider = drivesInfoProvider;
             _archive = archive;
             _mapper = mapper;
             _logger = logger;
@@ -41,7 +44,7 @@ namespace ArchiveHosting
 
         public async Task StartAsync(CancellationToken cancellationToken)
         {
-            _currentArchiveStorageConfiguration = _archiveStorageConfigurationProvider.GetArchiveStorageConfiguration().ToDriveConfiguration();
+            _currentArchiveStorageConfiguration = _archiveStorageConfigurationProvider.GetArchiveStorageConfiguration().ArchiveEpisodesDrive;
             _archiveStorageConfigurationProvider.ArchiveStorageConfigurationChanged += CheckChangeArchiveStorageConfiguration;
             await _configCheckLock.WaitAsync(cancellationToken);
             try
@@ -68,14 +71,14 @@ namespace ArchiveHosting
             }
         }
 
-        private void CheckChangeArchiveStorageConfiguration(StorageConfigurationArgs storageConfiguration)
+        private void CheckChangeArchiveStorageConfiguration(ArchiveStorageConfiguration storageConfiguration)
         {
             Task.Run(async () =>
             {
                 await _configCheckLock.WaitAsync();
                 try
                 {
-                    var newArchiveStorageConfiguration = storageConfiguration.ToDriveConfiguration();
+                    var newArchiveStorageConfiguration = storageConfiguration.ArchiveEpisodesDrive;
                     var changed = !_currentArchiveStorageConfiguration.Equals(newArchiveStorageConfiguration);
                     if (!changed)
                         return;
@@ -106,12 +109,9 @@ namespace ArchiveHosting
             using var scope = _serviceProvider.CreateScope();
             var driveRepo = scope.ServiceProvider.GetService<IDriveRepository>();
             var baseArchPath = GetArchivePath(_currentArchiveStorageConfiguration);
-            var configAdapter = new ArchiveConfigAdapter(_ipCameraSource);
-            var progressSink = new ArchiveProgressSink();
-            var commonConfigReader = new CommonConfigReader();
 
-            _archive.EstablishConnection(baseArchPath, false, configAdapter, progressSink, commonConfigReader);
-            _archive.SetArchiveCollection(NLUt99ESIEphwgtomFR.ArchiveRunMode.Episodes, false);
+            _archive.Init(baseArchPath, false, new FakeArchiveDrivesService(_drivesInfoProvider), new FakeFrameDecodingService(), new FakeCommonConfigReader());
+            _archive.AddRing(_currentArchiveStorageConfiguration.DriveId, false);
 
              var archivesParams = await driveRepo.GetByIdsAsync(new List<Guid> {_currentArchiveStorageConfiguration.DriveId});
 
@@ -120,26 +120,24 @@ namespace ArchiveHosting
              {
                  var indexStoragePath = Path.Combine(storageItem.MountPoint, "ArchiveServiceData");
                  var archAccessData = new ArchiveLogicDriveConfig(indexStoragePath,
-                     storageItem.Id, NLUt99ESIEphwgtomFR.ArchiveRunMode.Episodes, indexStoragePath);
+                     storageItem.Id, indexStoragePath);
                  var normalSpaceSize = (storageItem.TotalSizeMb - storageItem.MaxArchiveUsedSpaceMb) * 1024 * 1024;
                  var maxArchiveUsedSpace = storageItem.MaxArchiveUsedSpaceMb * 1024L * 1024L;
-                 _archive.AddArchiveStorageAccessData(archAccessData, normalSpaceSize, maxArchiveUsedSpace, false, false, false);
+                 _archive.LoadLogicDriveFromDisk(archAccessData, normalSpaceSize, maxArchiveUsedSpace, false, false, false);
              }
 
              var arch = _mapper.Map<List<ArchiveDriveSettings>>(archivesParams);
 
-             var network = new NLUt99ESIEphwgtomFR.ArchiveSettingsHandle(commonConfigReader,
-                 baseArchPath);
              var periodLength = 16L * 1024 * 1024;
              var useAutoMax = false;
-             _archive.SetArchiveLogic(baseArchPath, arch, network, periodLength, useAutoMax);
+             _archive.InitializeNewArchive(baseArchPath, arch, null, periodLength, useAutoMax);
 
-             _archive.StartOrResumeArchive();
+             _archive.Start();
         }
 
         public void WaitOneMinute()
         {
-            _archive.CloseArchive(60000);
+            _archive.StopAndWaitThread(60000);
         }
 
         private ArchiveConfig GetArchivePath(ArchiveStorageDriveConfiguration driveConfiguration)

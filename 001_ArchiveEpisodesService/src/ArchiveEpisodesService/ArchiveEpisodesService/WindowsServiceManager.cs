@@ -3,7 +3,6 @@ using System.ServiceProcess;
 using System.Security.Cryptography.X509Certificates;
 
 using ArchiveService.Common;
-using ArchiveService.Common.Utils;
 
 namespace ArchiveEpisodesService
 {

@@ -8,9 +8,15 @@ namespace ArchiveEpisodesService.Database
     /// </summary>
     public class DriveDbContext : DbContext, IDriveDbContext
     {
+        public DriveDbContext(DbContextOptions<DriveDbContext> options) : base(options)
+        {
+            Database.Migrate();
+        }
+
         protected override void OnConfiguring(DbContextOptionsBuilder options)
         {
-            options.UseNpgsql();
+            if (!options.IsConfigured)
+                options.UseNpgsql();
         }
 
         public DbSet<DriveData> Drives { get; set; }

@@ -9,9 +9,16 @@ namespace ArchiveEpisodesService.Database
 {
     internal class DriveRepository : IDriveRepository
     {
+        private readonly IDriveDbContext _dbContext;
+
+        public DriveRepository(IDriveDbContext dbContext)
+        {
+            _dbContext = dbContext;
+        }
+
         public async Task<List<DriveData>> GetAllAsync()
         {
-            await using var dbContext = new DriveDbContext();
+            var dbContext = _dbContext;
             var entities = dbContext.Drives;
             var res = await entities.ToListAsync();
             return res;
@@ -19,7 +26,7 @@ namespace ArchiveEpisodesService.Database
 
         public async Task<List<DriveData>> GetByIdsAsync(List<Guid> ids)
         {
-            await using var dbContext = new DriveDbContext();
+            var dbContext = _dbContext;
             var entities = dbContext.Drives;
             var res = from entity in entities
                 where ids.Any(id => id == entity.Id)
@@ -29,21 +36,21 @@ namespace ArchiveEpisodesService.Database
 
         public async Task<DriveData> GetByIdAsync(Guid driveId)
         {
-            await using var dbContext = new DriveDbContext();
+            var dbContext = _dbContext;
             var entity = await dbContext.Drives.FindAsync(driveId);
             return entity;
         }
 
         public async Task UpdateAsync(List<DriveData> drives)
         {
-            await using var dbContext = new DriveDbContext();
+            var dbContext = _dbContext;
             dbContext.Drives.UpdateRange(drives);
             await dbContext.SaveChangesAsync();
         }
 
         public async Task AddAsync(DriveData drive)
         {
-            await using var dbContext = new DriveDbContext();
+            var dbContext = _dbContext;
             dbContext.Drives.Add(drive);
             await dbContext.SaveChangesAsync();
         }

@@ -8,9 +8,14 @@ namespace ArchiveEpisodesService.Database
     /// </summary>
     public class EpisodeDbContext : DbContext
     {
+        public EpisodeDbContext(DbContextOptions<EpisodeDbContext> options) : base(options)
+        {
+        }
+
         protected override void OnConfiguring(DbContextOptionsBuilder options)
         {
-            options.UseNpgsql();
+            if (!options.IsConfigured)
+                options.UseNpgsql();
         }
 
         public DbSet<EpisodeData> Episodes { get; set; }

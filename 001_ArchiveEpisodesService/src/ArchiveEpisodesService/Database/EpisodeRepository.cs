@@ -2,7 +2,9 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
+using ArchiveEpisodesService.Database.Episodes;
 using ArchiveEpisodesService.Dtos;
+using ArchiveEpisodesService.Exceptions;
 using ArchiveEpisodesService.Models;
 using Microsoft.EntityFrameworkCore;
 
@@ -10,16 +12,33 @@ namespace ArchiveEpisodesService.Database
 {
     internal class EpisodeRepository : IEpisodeRepository
     {
+        private readonly EpisodesDbStatus _episodesDbStatus;
+        private readonly EpisodeDbContext _episodesDbContext;
+
+        public EpisodeRepository(EpisodesDbStatus episodesDbStatus, EpisodeDbContext episodesDbContext)
+        {
+            _episodesDbStatus = episodesDbStatus;
+            _episodesDbContext = episodesDbContext;
+        }
+
+        private EpisodeDbContext EpisodesDbContext => _episodesDbStatus switch
+        {
+            EpisodesDbStatus.Ready => _episodesDbContext,
+            EpisodesDbStatus.Initializing => throw new EpisodesDbInitializingException(),
+            EpisodesDbStatus.ErrorDuringInitialization => throw new EpisodesDbFailedToInitializeException(),
+            _ => throw new EpisodesDbNotConfiguredException()
+        };
+
         public async Task<EpisodeData> GetAsync(long episodeId)
         {
-            await using var dbContext = new EpisodeDbContext();
+            var dbContext = EpisodesDbContext;
             var res = await dbContext.Episodes.FindAsync(episodeId);
             return res;
         }
 
         public async Task<List<EpisodeData>> GetRangeAsync(IEnumerable<long> episodeIds)
         {
-            await using var dbContext = new EpisodeDbContext();
+            var dbContext = EpisodesDbContext;
             var items = await dbContext.Episodes
                 .Where(eq => episodeIds.Contains(eq.Id))
                 .ToListAsync();
@@ -28,7 +47,7 @@ namespace ArchiveEpisodesService.Database
 
         public async Task<List<EpisodeData>> GetAllAsync(EpisodeSearchParams episodeSearchParams)
         {
-            await using var dbContext = new EpisodeDbContext();
+            var dbContext = EpisodesDbContext;
             IQueryable<EpisodeData> items = dbContext.Episodes;
             
             if (episodeSearchParams.EpisodeStatuses != null)
@@ -87,35 +106,35 @@ namespace ArchiveEpisodesService.Database
 
         public async Task UpdateAsync(EpisodeData episode)
         {
-            await using var dbContext = new EpisodeDbContext();
+            var dbContext = EpisodesDbContext;
             dbContext.Episodes.Update(episode);
             await dbContext.SaveChangesAsync();
         }
 
         public async Task UpdateAsync(List<EpisodeData> episodes)
         {
-            await using var dbContext = new EpisodeDbContext();
+            var dbContext = EpisodesDbContext;
             dbContext.Episodes.UpdateRange(episodes);
             await dbContext.SaveChangesAsync();
         }
 
         public async Task UpdateAsync(IEnumerable<EpisodeData> episodesToUpdate)
         {
-            await using var dbContext = new EpisodeDbContext();
+            var dbContext = EpisodesDbContext;
             dbContext.Episodes.UpdateRange(episodesToUpdate);
             await dbContext.SaveChangesAsync();
         }
 
         public async Task AddAsync(EpisodeData episode)
         {
-            await using var dbContext = new EpisodeDbContext();
+            var dbContext = EpisodesDbContext;
             dbContext.Episodes.Add(episode);
             await dbContext.SaveChangesAsync();
         }
 
         public async Task DeleteRangeAsync(IEnumerable<EpisodeData> episodes)
         {
-            await using var dbContext = new EpisodeDbContext();
+            var dbContext = EpisodesDbContext;
             dbContext.Episodes.RemoveRange(episodes);
             await dbContext.SaveChangesAsync();
         }

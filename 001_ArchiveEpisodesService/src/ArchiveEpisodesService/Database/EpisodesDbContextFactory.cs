@@ -1,5 +1,6 @@
 using ArchiveEpisodesService.Models;
 using Microsoft.EntityFrameworkCore;
+using Microsoft.Extensions.Configuration;
 
 namespace ArchiveEpisodesService.Database
 {
@@ -8,9 +9,20 @@ namespace ArchiveEpisodesService.Database
     /// </summary>
     public class EpisodesDbContextFactory : IEpisodesDbContextFactory
     {
+        private readonly IConfiguration _configuration;
+
+        public EpisodesDbContextFactory(IConfiguration configuration)
+        {
+            _configuration = configuration;
+        }
+
         public EpisodeDbContext Create(string episodesDbName)
         {
-            var dbContext = new EpisodeDbContext();
+            var connectionTemplate = _configuration.GetConnectionString("DatabaseConnectionTemplateWithoutDbName");
+            var options = new DbContextOptionsBuilder<EpisodeDbContext>()
+                .UseNpgsql(string.Format(connectionTemplate, episodesDbName))
+                .Options;
+            var dbContext = new EpisodeDbContext(options);
             dbContext.Database.MigrateAsync().Wait();
             return dbContext;
         }

@@ -7,19 +7,26 @@ namespace ArchiveEpisodesService.Database
 {
     public class UserRepository : IUserRepository
     {
+        private readonly IUserDbContext _userDbContext;
+
+        public UserRepository(IUserDbContext userDbContext)
+        {
+            _userDbContext = userDbContext;
+        }
+
         public async Task<UserData> GetByUsernameAsync(string username)
         {
-            using (var context = new UserDbContext())
+            var context = _userDbContext;
             {
                 var userData = await context.Users.SingleOrDefaultAsync(_ => _.Username == username);
 
-                return userData ?? throw new NullReferenceException($"Пользователь {username} не создан");
+                return userData;
             }
         }
 
         public async Task UpdateAsync(UserData userData)
         {
-            using (var context = new UserDbContext())
+            var context = _userDbContext;
             {
                 context.Users.Update(userData);
 

@@ -1,38 +1,22 @@
 using System.Reflection;
 using System.Text.Json;
+using System.Text.Json.Serialization;
 using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.Hosting;
 using Microsoft.AspNetCore.Http;
 using Microsoft.AspNetCore.Mvc;
 using Microsoft.Extensions.DependencyInjection;
 using Autofac;
-using Microsoft.EntityFrameworkCore;
-using Microsoft.EntityFrameworkCore.Design;
 using Microsoft.AspNetCore.Authentication;
 using Microsoft.AspNetCore.Authorization;
-using Microsoft.AspNetCore.Http.Features;
-using FluentValidation;
+using FluentValidation.AspNetCore;
 using GraphQL;
-using GraphQL.Server;
-using GraphQL.Server.Ui.GraphiQL;
-using GraphQL.Types;
-using Npgsql;
-using Swashbuckle.AspNetCore.SwaggerUI;
-using ArchiveEpisodesService.Services;
-using ArchiveEpisodesService.Managers;
-using ArchiveEpisodesService.Managers.Queries;
-using ArchiveEpisodesService.Validators;
-using ArchiveEpisodesService.Schemas;
-using ArchiveEpisodesService.Receivers;
-using ArchiveEpisodesService.Communication.Http;
-using ArchiveEpisodesService.Database;
-using ArchiveEpisodesService.Web.Database;
-using ArchiveEpisodesService.Web.Database.Repository;
-using ArchiveEpisodesService.Web.Services;
-using ArchiveEpisodesService.Web.Authentication;
-using ArchiveEpisodesService.Utils;
-using ArchiveEpisodesService.Storage;
-using AutoMapper;
+using ArchiveEpisodesService.Authorization;
+using ArchiveEpisodesService.Filters;
+using ArchiveEpisodesService.GraphQL;
+using ArchiveEpisodesService.Hub;
+using ArchiveEpisodesService.Modules;
+using EpisodeQueueResolution;
 using Prometheus;
 
 namespace ArchiveEpisodesService
@@ -42,35 +26,23 @@ namespace ArchiveEpisodesService
         // This method gets called by the runtime. Use this method to add services to the container.    
         public void ConfigureServices(IServiceCollection services)
         {
-            services.AddSingleton<IAuthenticationServiceClient, AuthenticationServiceClient>();
-            services.AddTransient<IDrivesInfoProvider, DrivesInfoProvider>();
-            services.AddTransient<IDrivesService, DrivesService>();
-            services.AddTransient<IProcessService, ProcessService>();
-
-            services.AddSingleton<EpisodeQueueService>();
-            services.AddSingleton<IEpisodeQueueStatusProvider, EpisodeQueueService>();
-            services.AddSingleton<IEpisodeQueueManager, EpisodeQueueService>();
-            services.AddHostedService<EpisodeQueueService>();
-            services.AddTransient<IEpisodeStateRepairer, EpisodeStateRepairer>();
-            services.AddDbContext<DriveDbContext>(ServiceLifetime.Scoped);
-            services.AddTransient<IDesignTimeDbContextFactory<DriveDbContext>, DbContextFactory>();
-
-            services.AddAutoMapper(Assembly.GetExecutingAssembly());
+            services.AddAutoMapper(cfg => { }, Assembly.GetExecutingAssembly());
 
             services.AddSignalR(cfg => {
                 cfg.EnableDetailedErrors = true;
                 cfg.KeepAliveInterval = System.TimeSpan.FromSeconds(3);
-            });
+            }).AddMessagePackProtocol();
 
-            services.AddControllers()
+            services.AddControllers(options => options.Filters.Add<ErrorResponseExceptionFilter>())
             .AddJsonOptions(options => {
                 options.JsonSerializerOptions.PropertyNamingPolicy = JsonNamingPolicy.CamelCase;
-                options.JsonSerializerOptions.IgnoreNullValues = true;
+                options.JsonSerializerOptions.DefaultIgnoreCondition = JsonIgnoreCondition.WhenWritingNull;
             });
+            services.AddFluentValidationAutoValidation();
 
             #region Authentication
-            services.AddAuthentication(JwtAuthenticationDefaults.AuthenticationScheme)
-                .AddScheme<AuthenticationSchemeOptions, JwtAuthenticationHandler>(JwtAuthenticationDefaults.AuthenticationScheme, b =>
+            services.AddAuthentication(BasicAuthorizationAttribute.PolicyName)
+                .AddScheme<AuthenticationSchemeOptions, BasicAuthenticationHandler>(BasicAuthorizationAttribute.PolicyName, b =>
                 {
                 });
             #endregion
@@ -78,30 +50,36 @@ namespace ArchiveEpisodesService
             #region Authorization
             services.AddAuthorization(options =>
             {
-                options.AddPolicy("admin-policy", new AuthorizationPolicyBuilder().AddRequirements(new RolesRequirement()
-                {
-                    AllowedRoles = new string[] { Role.Admin }
-                }).Build());
+                options.AddPolicy(BasicAuthorizationAttribute.PolicyName, new AuthorizationPolicyBuilder(BasicAuthorizationAttribute.PolicyName)
+                    .RequireAuthenticatedUser().Build());
             });
             #endregion
 
             #region Swagger
             services.AddSwaggerGen(c =>
             {
+                c.EnableAnnotations();
             });
 
             #endregion
 
             #region GraphQl
-            services.AddSingleton<IManager, Manager>();
-            services.AddGraphQL(opts =>
-            {
-            });
+            services.AddGraphQL(opts => opts
+                .AddSchema<GraphqlSchema>(global::GraphQL.DI.ServiceLifetime.Scoped)
+                .AddGraphTypes(typeof(GraphqlSchema).Assembly)
+                .AddSystemTextJson());
             #endregion
         }
 
         public void ConfigureContainer(ContainerBuilder builder)
         {
+            builder.RegisterModule<ArchiveModule>();
+            builder.RegisterModule<EpisodesModule>();
+            builder.RegisterModule<DrivesModule>();
+            builder.RegisterModule<AuthorizationModule>();
+            builder.RegisterModule<ValidatorsModule>();
+            builder.RegisterModule<GraphqlModule>();
+            builder.RegisterModule<MigrationRegistrationModule>();
         }
 
         // This method gets called by the runtime. Use this method to configure the HTTP request pipeline.
@@ -115,14 +93,13 @@ namespace ArchiveEpisodesService
                .UseSwaggerUI(c =>
                {
                    c.SwaggerEndpoint("/swagger/v1/swagger.json", "Archive Episodes Service v1");
-                   c.SwaggerEndpoint("/swagger/v2/swagger.json", "Archive Episodes Service v2");
-                   c.SwaggerEndpoint("/swagger/v3/swagger.json", "Archive Episodes Service v3");
                })
-               .UseGraphQL<ISchema>()
-               .UseGraphiQl("/graphql")
+               .UseGraphQL<GraphqlSchema>()
+               .UseGraphQLGraphiQL()
                .UseEndpoints(endpoints =>
                {
                    endpoints.MapControllers();
+                   endpoints.MapHub<ArchiveEpisodesServiceHub>("/hub");
                    endpoints.MapMetrics();
                });
         }

@@ -24,6 +24,7 @@ namespace ArchiveEpisodesService
 
         public static IHostBuilder CreateHostBuilder(string[] args) =>
             Host.CreateDefaultBuilder(args)
+                .UseServiceProviderFactory(new Autofac.Extensions.DependencyInjection.AutofacServiceProviderFactory())
                 .UseWindowsService()
                 .ConfigureWebHostDefaults(webBuilder =>
                 {

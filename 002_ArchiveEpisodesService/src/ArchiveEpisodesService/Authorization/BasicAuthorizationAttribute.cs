@@ -1,7 +1,7 @@
 using Microsoft.AspNetCore.Authorization;
 
 namespace ArchiveEpisodesService.Authorization {
-    public class BasicAuthorizationAttribute : AuthorizeAttribute {
+    public partial class BasicAuthorizationAttribute : AuthorizeAttribute {
         public BasicAuthorizationAttribute() {
             Policy = "BasicAuthentication";
         }

@@ -5,11 +5,13 @@ using ArchiveEpisodesService.Models;
 using ArchiveEpisodesService.Services.DatabaseMigration;
 using Microsoft.AspNetCore.Mvc;
 using ArchiveEpisodes.Service;
+using ArchiveEpisodesService.Authorization;
+using EpisodeQueueResolution;
 
 namespace ArchiveEpisodesService.Controllers;
 
 [ApiController]
-[ControllerPolicy]
+[BasicAuthorization]
 [Swashbuckle.AspNetCore.Annotations.SwaggerResponse(statusCode: 503, "Episodes database is initializing", type: typeof(ErrorResponse))]
 [Swashbuckle.AspNetCore.Annotations.SwaggerResponse(statusCode: 507, "Drive for episodes database is not configured", type: typeof(ErrorResponse))]
 public class MigrationController: Controller

@@ -1,6 +1,7 @@
 using ArchiveEpisodesService.Archive;
 using ArchiveEpisodesService.Services;
 using Autofac;
+using ArchiveHosting;
 
 namespace ArchiveEpisodesService.Modules
 {

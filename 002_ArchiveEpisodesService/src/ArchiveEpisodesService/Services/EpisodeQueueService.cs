@@ -49,7 +49,7 @@ namespace ArchiveEpisodesService.Services
             {
                 lock (_lockerObj)
                 {
-                    return _episodes.First();
+                    return _episodes.FirstOrDefault();
                 }
             }
         }
@@ -155,7 +155,7 @@ namespace ArchiveEpisodesService.Services
         {
             lock (_lockerObj)
             {
-                if (_episodesDbStatusProvider.CurrentStatus != EpisodesDbStatus.Ok)
+                if (_episodesDbStatusProvider.CurrentStatus != EpisodesDbStatus.Ready)
                 {
                     return new ServerQueueStatusResponseDto(ServerEpisodesQueueStatus.RetryLater);
                 }
@@ -328,7 +328,7 @@ namespace ArchiveEpisodesService.Services
 
         private async Task InitializeQueueAsync()
         {
-            if (_episodesDbStatusProvider.CurrentStatus != EpisodesDbStatus.Ok)
+            if (_episodesDbStatusProvider.CurrentStatus != EpisodesDbStatus.Ready)
             {
                 return;
             }

@@ -4,7 +4,6 @@ using ArchiveEpisodesService.Services;
 using Autofac;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.Configuration;
-using Services.Common.Authorization;
 
 namespace ArchiveEpisodesService.Modules
 {
@@ -33,7 +32,7 @@ namespace ArchiveEpisodesService.Modules
                 .InstancePerLifetimeScope();
 
             builder.RegisterType<AuthenticationService>()
-                .As<IAuthenticationService>()
+                .As<IAuthorizationService>()
                 .InstancePerLifetimeScope();
         }
     }

@@ -4,7 +4,7 @@ using ArchiveEpisodesService.Storage;
 using Autofac;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.Configuration;
-using Services.Common.Utils;
+using ArchiveEpisodesService.Utils;
 
 namespace ArchiveEpisodesService.Modules;
 
@@ -16,7 +16,7 @@ internal class DrivesModule : Autofac.Module
             .As<IProcessService>()
             .SingleInstance();
 
-        builder.RegisterType<DrivesInfoProvider>()
+        builder.RegisterType<ArchiveEpisodes.Service.MountedDriveLister>()
             .As<IDrivesInfoProvider>()
             .SingleInstance();
 

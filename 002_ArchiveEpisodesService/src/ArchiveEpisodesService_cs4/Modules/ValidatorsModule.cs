@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using ArchiveEpisodesService.Dtos;
+using ArchiveEpisodesService.Validators;
 using Autofac;
 using FluentValidation;
 

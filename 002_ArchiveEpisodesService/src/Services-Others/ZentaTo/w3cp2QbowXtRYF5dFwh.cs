@@ -9,10 +9,10 @@ namespace EpisodeQueueResolution
 {
 
 
-    public interface IDatabaseMigrator
+    public interface IMigrationService
     {
-        Task<ArchiveEpisodesService.Services.DatabaseMigration.MigrationStatus> GetMigrationStatus(Guid connectionId);
-        Task<bool> TryMigrateArchive(Guid connectionId, Dictionary<Guid, EpisodeRecord> episodes);
+        Task<ArchiveEpisodesService.Services.DatabaseMigration.MigrationStatus> GetMigrationStatusAsync(Guid connectionId);
+        Task<bool> MigrateExternalEpisodeUsersAsync(Guid connectionId, Dictionary<Guid, ArchiveEpisodesService.Models.ExternalUserInfo> episodes);
     }
 
     internal interface IStorageDriveValidator

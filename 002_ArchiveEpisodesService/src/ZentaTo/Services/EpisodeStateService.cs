@@ -24,7 +24,7 @@ public class EpisodeStateService : IEpisodeStateService
 
     public async Task UpdateEpisodeStateAsync(long episodeId, EpisodeStatus episodeStatus)
     {
-        if (_episodesDbStatusProvider.CurrentStatus != EpisodesDbStatus.Ok)
+        if (_episodesDbStatusProvider.CurrentStatus != EpisodesDbStatus.Ready)
             return;
         var scope = _serviceProvider.CreateScope();
         try
@@ -42,7 +42,7 @@ public class EpisodeStateService : IEpisodeStateService
 
     public async Task UpdateEpisodeStateForRangeAsync(IEnumerable<long> episodeIds, EpisodeStatus episodeStatus)
     {
-        if (_episodesDbStatusProvider.CurrentStatus != EpisodesDbStatus.Ok)
+        if (_episodesDbStatusProvider.CurrentStatus != EpisodesDbStatus.Ready)
             return;
         var scope = _serviceProvider.CreateScope();
         try
@@ -66,7 +66,7 @@ public class EpisodeStateService : IEpisodeStateService
     }
     public async Task<List<EpisodeData>> GetEpisodeWithStatusAsync(EpisodeStatus episodeStatus)
     {
-        if (_episodesDbStatusProvider.CurrentStatus != EpisodesDbStatus.Ok)
+        if (_episodesDbStatusProvider.CurrentStatus != EpisodesDbStatus.Ready)
             return new List<EpisodeData>();
         var episodeSearchParams = new EpisodeSearchParams()
         {

@@ -4,7 +4,7 @@ using ArchiveEpisodesService.Archive.Configuration;
 using Microsoft.Extensions.Configuration;
 using Npgsql;
 using Serilog;
-using Services.Common.Utils;
+using ArchiveEpisodesService.Utils;
 
 namespace ArchiveEpisodesService.Services;
 

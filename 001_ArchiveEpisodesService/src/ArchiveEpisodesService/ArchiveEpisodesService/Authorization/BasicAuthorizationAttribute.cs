@@ -2,7 +2,7 @@ using Microsoft.AspNetCore.Authorization;
 
 namespace ArchiveEpisodesService.Authorization
 {
-    public class BasicAuthorizationAttribute : AuthorizeAttribute
+    public partial class BasicAuthorizationAttribute : AuthorizeAttribute
     {
         public const string PolicyName = "BasicAuthentication";
     }

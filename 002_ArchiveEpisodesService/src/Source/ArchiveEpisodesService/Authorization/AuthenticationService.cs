@@ -1,12 +1,12 @@
 using ArchiveEpisodesService.Database;
 using Microsoft.AspNetCore.Authentication;
 using Services.Common;
-using Services.Common.Authorization;
+using ArchiveEpisodesService.Authorization;
 using System.Security.Claims;
 
 namespace ArchiveEpisodesService.Authorization;
 
-public class AuthenticationService : IAuthenticationService
+public class AuthenticationService : IAuthorizationService
 {
     private readonly IUserRepository _userRepository;
 

@@ -1,6 +1,7 @@
 // ReSharper disable once RedundantUsingDirective
 
 using ArchiveEpisodesService.Models;
+using AutoMapper.Internal;
 
 namespace ArchiveEpisodesService.AutoMapProfiles;
 
@@ -12,7 +13,7 @@ public class DriveAutoMappingProfile : AutoMapper.Profile
 
 		this.CreateMap<Dtos.DriveRequestDto, DriveData>();
 
-		this.ForAllPropertyMaps(pm => DriveAutoMappingProfile.IsTypeNullable(pm.SourceType), (pm, cfg) =>
+		this.Internal().ForAllPropertyMaps(pm => DriveAutoMappingProfile.IsTypeNullable(pm.SourceType), (pm, cfg) =>
 		{
 			cfg.MapFrom(new IgnoreNullResolver(), pm.SourceMember.Name);
 		});

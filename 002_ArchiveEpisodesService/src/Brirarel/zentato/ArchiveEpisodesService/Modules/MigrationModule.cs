@@ -1,4 +1,5 @@
 using ArchiveEpisodesService.Database;
+using ArchiveEpisodesService.Services.DatabaseMigration;
 using Autofac;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.Configuration;
@@ -33,8 +34,8 @@ namespace EpisodeQueueResolution
                 .InstancePerLifetimeScope();
 
             builder
-                .RegisterType<SharedState>()
-                .As<IDatabaseMigrator>()
+                .RegisterType<MigrationService>()
+                .As<IMigrationService>()
                 .SingleInstance();
         }
     }

@@ -7,7 +7,7 @@ using LongTermArchiveService.Archive.Archiving;
 using Microsoft.AspNetCore.SignalR;
 using Microsoft.Extensions.DependencyInjection;
 using Serilog;
-using Services.Common.Authorization;
+using ArchiveEpisodesService.Authorization;
 namespace ArchiveEpisodesService.Hub;
 
 [BasicAuthorization]

@@ -6,6 +6,6 @@ namespace ArchiveEpisodesService.Services
 {
     public interface IEpisodesDatabaseCreator
     {
-        Task<(bool success, string message)> TryCreateDbOnDriveAsync(ArchiveStorageDriveConfiguration driveConfiguration);
+        Task<(bool IsSuccessfull, string DbName)> TryCreateDbOnDriveAsync(ArchiveStorageDriveConfiguration driveConfiguration);
     }
 }
