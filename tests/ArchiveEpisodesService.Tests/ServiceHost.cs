@@ -12,7 +12,7 @@ namespace ArchiveEpisodesService.Tests;
 /// The service as Program builds it, on its own port, over a clean PostgreSQL and stand-in drive
 /// (stubs/prepare-host.sh prepares both).
 /// </summary>
-public sealed class ServiceHost : IAsyncLifetime
+public class ServiceHost : IAsyncLifetime
 {
     public const string BaseAddress = "http://localhost:54016";
     public static readonly string DriveMountPoint = Environment.GetEnvironmentVariable("ARCHIVE_DRIVE_MOUNT") ?? "/mnt/archive-drive";
@@ -34,7 +34,7 @@ public sealed class ServiceHost : IAsyncLifetime
         return client;
     }
 
-    public async Task InitializeAsync()
+    public virtual async Task InitializeAsync()
     {
         await ResetStateAsync();
         await StartAsync();
@@ -107,6 +107,43 @@ public sealed class ServiceHost : IAsyncLifetime
             else
                 entry.Delete();
         }
+    }
+}
+
+/// <summary>The service with the stand-in drive configured for episodes.</summary>
+public class ConfiguredServiceHost : ServiceHost
+{
+    public override async Task InitializeAsync()
+    {
+        await base.InitializeAsync();
+        await ConfigureEpisodesDriveAsync();
+    }
+
+    /// <summary>Creates an episode and returns it as the search finds it.</summary>
+    public async Task<JsonElement> CreateEpisodeAsync(Guid cameraId, Guid userId, Guid serverId, DateTime startTimeUtc, string comment)
+    {
+        var response = await Root.PostAsJsonAsync("api/v1/episodes", new
+        {
+            creationTimeUtc = DateTime.UtcNow, startTimeUtc, endTimeUtc = startTimeUtc.AddMinutes(10),
+            cameraId, userId, serverId, comment
+        });
+        Assert.Equal(200, (int)response.StatusCode);
+        return (await SearchAsync(new { cameraIds = new[] { cameraId } })).Single();
+    }
+
+    public async Task<List<JsonElement>> SearchAsync(object searchParams)
+    {
+        var response = await Root.PostAsJsonAsync("api/v1/episodes/search", searchParams);
+        Assert.Equal(200, (int)response.StatusCode);
+        return (await response.Content.ReadFromJsonAsync<JsonElement>()).EnumerateArray().ToList();
+    }
+
+    /// <summary>Deletes every episode, which empties the upload queue.</summary>
+    public async Task DeleteAllEpisodesAsync()
+    {
+        var ids = (await SearchAsync(new { })).Select(e => e.GetProperty("id").GetInt64()).ToList();
+        var request = new HttpRequestMessage(HttpMethod.Delete, "api/v1/episodes") { Content = JsonContent.Create(new { ids }) };
+        Assert.Equal(200, (int)(await Root.SendAsync(request)).StatusCode);
     }
 }
 

@@ -1,0 +1,61 @@
+using System.Net;
+using System.Net.Http.Json;
+using System.Text.Json;
+using Xunit;
+
+namespace ArchiveEpisodesService.Tests;
+
+[Collection(ServiceCollection.Name)]
+public class DrivesTests(ServiceHost service) : IClassFixture<ServiceHost>
+{
+    [Fact]
+    public async Task EpisodesRoleCreatesTheEpisodesDatabaseAndArchiveOnTheDrive()
+    {
+        await service.ConfigureEpisodesDriveAsync();
+
+        var drive = (await service.Root.GetFromJsonAsync<JsonElement>("api/v1/drives")).EnumerateArray()
+            .Single(d => d.GetProperty("mountPoint").GetString() == ServiceHost.DriveMountPoint);
+        Assert.Equal(1, drive.GetProperty("driveRoles").GetInt32());
+        Assert.Equal(500, drive.GetProperty("maxArchiveUsedSpaceMb").GetInt32());
+
+        var databaseName = $"episodes_db_drive_{Guid.Parse(drive.GetProperty("id").GetString()):N}";
+        Assert.Equal([databaseName], await ServiceHost.QueryAsync($"SELECT datname FROM pg_database WHERE datname = '{databaseName}'"));
+        var tablespaceFolder = Path.Combine(ServiceHost.DriveMountPoint, "ArchiveEpisodesDb");
+        Assert.NotEmpty(Directory.GetFileSystemEntries(tablespaceFolder));
+        Assert.True(Directory.Exists(Path.Combine(ServiceHost.DriveMountPoint, "ArchiveEpisodes")));
+
+        var status = await service.Root.GetFromJsonAsync<JsonElement>("api/v1/storage-status");
+        Assert.Equal(500, status.GetProperty("totalSpaceForArchiveMb").GetInt64());
+        Assert.Equal(Math.Min(500, drive.GetProperty("freeSpaceMb").GetInt32()), status.GetProperty("freeSpaceForArchiveMb").GetInt64());
+        Assert.False(status.GetProperty("isLowFreeStorageSpace").GetBoolean());
+    }
+
+    [Fact]
+    public async Task PatchOfAnUnknownDriveNamesIt()
+    {
+        var unknownId = Guid.NewGuid();
+
+        var response = await service.Root.PatchAsJsonAsync("api/v1/drives",
+            new[] { new { id = unknownId, maxArchiveUsedSpaceMb = 500, driveRoles = 1 } });
+
+        Assert.Equal(HttpStatusCode.BadRequest, response.StatusCode);
+        var body = await response.Content.ReadFromJsonAsync<JsonElement>();
+        Assert.Contains(unknownId.ToString(), body.GetProperty("errors")[0].GetProperty("errorMessage").GetString());
+    }
+
+    [Theory]
+    [InlineData(-1, 1)]
+    [InlineData(500, 7)]
+    public async Task PatchWithANegativeSizeOrUndefinedRoleIsRejected(int maxArchiveUsedSpaceMb, int driveRoles)
+    {
+        var before = (await service.Root.GetFromJsonAsync<JsonElement>("api/v1/drives"))[0];
+        var id = before.GetProperty("id").GetString();
+
+        var response = await service.Root.PatchAsJsonAsync("api/v1/drives", new[] { new { id, maxArchiveUsedSpaceMb, driveRoles } });
+
+        Assert.Equal(HttpStatusCode.BadRequest, response.StatusCode);
+        var after = (await service.Root.GetFromJsonAsync<JsonElement>("api/v1/drives"))[0];
+        Assert.Equal(before.GetProperty("maxArchiveUsedSpaceMb").GetInt32(), after.GetProperty("maxArchiveUsedSpaceMb").GetInt32());
+        Assert.Equal(before.GetProperty("driveRoles").GetInt32(), after.GetProperty("driveRoles").GetInt32());
+    }
+}
