@@ -16,7 +16,7 @@ public class ServiceHost : IAsyncLifetime
 {
     public const string BaseAddress = "http://localhost:54016";
     public static readonly string DriveMountPoint = Environment.GetEnvironmentVariable("ARCHIVE_DRIVE_MOUNT") ?? "/mnt/archive-drive";
-    private const string AdminConnectionString = "Host=localhost;Port=5432;Database=postgres;Username=postgres;Password=postgres";
+    private const string AdminConnectionString = "Host=localhost;Port=5432;Database={0};Username=postgres;Password=postgres";
 
     private IHost _host;
 
@@ -80,9 +80,9 @@ public class ServiceHost : IAsyncLifetime
         Assert.Fail("The condition was not met in 20 s");
     }
 
-    public static async Task<List<string>> QueryAsync(string sql)
+    public static async Task<List<string>> QueryAsync(string sql, string database = "postgres")
     {
-        await using var connection = new NpgsqlConnection(AdminConnectionString);
+        await using var connection = new NpgsqlConnection(string.Format(AdminConnectionString, database));
         await connection.OpenAsync();
         await using var command = new NpgsqlCommand(sql, connection);
         await using var reader = await command.ExecuteReaderAsync();
