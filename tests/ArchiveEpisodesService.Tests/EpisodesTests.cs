@@ -111,6 +111,25 @@ public class EpisodesTests(ConfiguredServiceHost service) : IClassFixture<Config
     }
 
     [Fact]
+    public async Task RestartRepairsInterruptedUploadsAndReloadsTheQueue()
+    {
+        await service.DeleteAllEpisodesAsync();
+        Guid server = Guid.NewGuid();
+        var uploading = await service.CreateEpisodeAsync(Guid.NewGuid(), Guid.NewGuid(), server, Morning, "Uploading");
+        var paused = await service.CreateEpisodeAsync(Guid.NewGuid(), Guid.NewGuid(), server, Morning.AddMinutes(1), "Paused");
+        var database = (await ServiceHost.QueryAsync("SELECT datname FROM pg_database WHERE datname LIKE 'episodes_db_drive_%'")).Single();
+        await ServiceHost.QueryAsync($"UPDATE \"Episodes\" SET \"Status\" = CASE WHEN \"Id\" = {Id(uploading)} THEN 1 ELSE 5 END", database);
+
+        await service.StopAsync();
+        await service.StartAsync();
+
+        Assert.All(await service.SearchAsync(new { }), e => Assert.Equal(0, e.GetProperty("status").GetInt32()));
+        Assert.Equal(Id(uploading), (await QueueStatusAsync(server)).GetProperty("currentReadyToUploadEpisode").GetProperty("id").GetInt64());
+        await service.Root.DeleteAsync($"api/v1/episodes/{Id(uploading)}");
+        Assert.Equal(Id(paused), (await QueueStatusAsync(server)).GetProperty("currentReadyToUploadEpisode").GetProperty("id").GetInt64());
+    }
+
+    [Fact]
     public async Task GraphqlSearchAnswersAsTheRestSearchAndGraphiqlLoads()
     {
         var camera = Guid.NewGuid();
