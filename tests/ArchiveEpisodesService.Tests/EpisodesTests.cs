@@ -142,5 +142,7 @@ public class EpisodesTests(ConfiguredServiceHost service) : IClassFixture<Config
         Assert.Equal(Id(episode), episodes.EnumerateArray().Single().GetProperty("id").GetInt64());
         Assert.Equal("InQueue", episodes[0].GetProperty("status").GetString());
         Assert.Contains("graphiql", await ServiceHost.Client(null, null).GetStringAsync("ui/graphiql"), StringComparison.OrdinalIgnoreCase);
+        var anonymous = await ServiceHost.Client(null, null).PostAsJsonAsync("graphql", new { query = "{ episodes { id } }" });
+        Assert.Equal(HttpStatusCode.Unauthorized, anonymous.StatusCode);
     }
 }

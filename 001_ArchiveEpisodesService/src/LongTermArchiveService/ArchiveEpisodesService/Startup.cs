@@ -94,7 +94,7 @@ namespace ArchiveEpisodesService
                {
                    c.SwaggerEndpoint("/swagger/v1/swagger.json", "Archive Episodes Service v1");
                })
-               .UseGraphQL<GraphqlSchema>()
+               .UseGraphQL<GraphqlSchema>(configureMiddleware: opts => opts.AuthorizedPolicy = BasicAuthorizationAttribute.PolicyName)
                .UseGraphQLGraphiQL()
                .UseEndpoints(endpoints =>
                {
