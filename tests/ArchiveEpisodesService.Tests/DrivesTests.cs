@@ -13,8 +13,7 @@ public class DrivesTests(ServiceHost service) : IClassFixture<ServiceHost>
     {
         await service.ConfigureEpisodesDriveAsync();
 
-        var drive = (await service.Root.GetFromJsonAsync<JsonElement>("api/v1/drives")).EnumerateArray()
-            .Single(d => d.GetProperty("mountPoint").GetString() == ServiceHost.DriveMountPoint);
+        var drive = await service.GetStandInDriveAsync();
         Assert.Equal(1, drive.GetProperty("driveRoles").GetInt32());
         Assert.Equal(500, drive.GetProperty("maxArchiveUsedSpaceMb").GetInt32());
 
@@ -48,13 +47,13 @@ public class DrivesTests(ServiceHost service) : IClassFixture<ServiceHost>
     [InlineData(500, 7)]
     public async Task PatchWithANegativeSizeOrUndefinedRoleIsRejected(int maxArchiveUsedSpaceMb, int driveRoles)
     {
-        var before = (await service.Root.GetFromJsonAsync<JsonElement>("api/v1/drives"))[0];
+        var before = await service.GetStandInDriveAsync();
         var id = before.GetProperty("id").GetString();
 
         var response = await service.Root.PatchAsJsonAsync("api/v1/drives", new[] { new { id, maxArchiveUsedSpaceMb, driveRoles } });
 
         Assert.Equal(HttpStatusCode.BadRequest, response.StatusCode);
-        var after = (await service.Root.GetFromJsonAsync<JsonElement>("api/v1/drives"))[0];
+        var after = await service.GetStandInDriveAsync();
         Assert.Equal(before.GetProperty("maxArchiveUsedSpaceMb").GetInt32(), after.GetProperty("maxArchiveUsedSpaceMb").GetInt32());
         Assert.Equal(before.GetProperty("driveRoles").GetInt32(), after.GetProperty("driveRoles").GetInt32());
     }

@@ -54,12 +54,15 @@ public class ServiceHost : IAsyncLifetime
         _host.Dispose();
     }
 
+    /// <summary>The stand-in drive as <c>GET api/v1/drives</c> lists it.</summary>
+    public async Task<JsonElement> GetStandInDriveAsync() =>
+        (await Root.GetFromJsonAsync<JsonElement>("api/v1/drives")).EnumerateArray()
+            .Single(d => d.GetProperty("mountPoint").GetString() == DriveMountPoint);
+
     /// <summary>Gives the stand-in drive the ArchiveEpisodes role and waits for its episodes database.</summary>
     public async Task ConfigureEpisodesDriveAsync()
     {
-        var drives = await Root.GetFromJsonAsync<JsonElement>("api/v1/drives");
-        var driveId = drives.EnumerateArray().Single(d => d.GetProperty("mountPoint").GetString() == DriveMountPoint)
-            .GetProperty("id").GetString();
+        var driveId = (await GetStandInDriveAsync()).GetProperty("id").GetString();
         var patch = await Root.PatchAsJsonAsync("api/v1/drives",
             new[] { new { id = driveId, maxArchiveUsedSpaceMb = 500, driveRoles = 1 } });
         Assert.Equal(200, (int)patch.StatusCode);

@@ -12,9 +12,8 @@ public class UnconfiguredDriveTests(ServiceHost service) : IClassFixture<Service
     [Fact]
     public async Task DrivesListTheMountedStandInDrive()
     {
-        var drives = await service.Root.GetFromJsonAsync<JsonElement>("api/v1/drives");
+        var drive = await service.GetStandInDriveAsync();
 
-        var drive = drives.EnumerateArray().Single(d => d.GetProperty("mountPoint").GetString() == ServiceHost.DriveMountPoint);
         Assert.Equal(0, drive.GetProperty("driveStatus").GetInt32());
         Assert.Equal((int)DriveType.Fixed, drive.GetProperty("driveType").GetInt32());
         Assert.Equal(0, drive.GetProperty("driveRoles").GetInt32());
