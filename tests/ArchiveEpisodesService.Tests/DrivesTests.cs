@@ -1,6 +1,8 @@
 using System.Net;
 using System.Net.Http.Json;
 using System.Text.Json;
+using ArchiveEpisodesService.Utils;
+using Npgsql;
 using Xunit;
 
 namespace ArchiveEpisodesService.Tests;
@@ -22,11 +24,46 @@ public class DrivesTests(ServiceHost service) : IClassFixture<ServiceHost>
         var tablespaceFolder = Path.Combine(ServiceHost.DriveMountPoint, "ArchiveEpisodesDb");
         Assert.NotEmpty(Directory.GetFileSystemEntries(tablespaceFolder));
         Assert.True(Directory.Exists(Path.Combine(ServiceHost.DriveMountPoint, "ArchiveEpisodes")));
+        Assert.False(File.GetUnixFileMode(ServiceHost.DriveMountPoint).HasFlag(UnixFileMode.OtherWrite));
 
         var status = await service.Root.GetFromJsonAsync<JsonElement>("api/v1/storage-status");
         Assert.Equal(500, status.GetProperty("totalSpaceForArchiveMb").GetInt64());
         Assert.Equal(Math.Min(500, drive.GetProperty("freeSpaceMb").GetInt32()), status.GetProperty("freeSpaceForArchiveMb").GetInt64());
         Assert.False(status.GetProperty("isLowFreeStorageSpace").GetBoolean());
+    }
+
+    [Fact]
+    public async Task EpisodesDatabaseIsCreatedAgainWhenTheDriveNoLongerNamesIt()
+    {
+        await service.ConfigureEpisodesDriveAsync();
+        await service.StopAsync();
+        await ServiceHost.QueryAsync("UPDATE \"Drives\" SET \"EpisodesDbName\" = NULL", "drives");
+        NpgsqlConnection.ClearAllPools();
+
+        await service.StartAsync();
+
+        Assert.Equal(HttpStatusCode.OK, (await service.Root.PostAsJsonAsync("api/v1/episodes/search", new { })).StatusCode);
+    }
+
+    [Fact]
+    public async Task DriveMarkedNotFoundIsOkAgainWhileItIsMounted()
+    {
+        await service.GetStandInDriveAsync();
+        await ServiceHost.QueryAsync("UPDATE \"Drives\" SET \"DriveStatus\" = 1", "drives");
+
+        Assert.Equal(0, (await service.GetStandInDriveAsync()).GetProperty("driveStatus").GetInt32());
+        Assert.Equal(["0"], await ServiceHost.QueryAsync("SELECT \"DriveStatus\" FROM \"Drives\"", "drives"));
+    }
+
+    [Fact]
+    public void ProcessOutputLargerThanThePipeIsReadToTheEnd()
+    {
+        var processService = new ProcessService(null);
+
+        Assert.True(processService.LaunchProcessSilently("seq", "100000", 5000, out var output));
+        Assert.EndsWith("\n100000\n", output);
+        Assert.True(processService.LaunchProcessSilently("sh", "-c \"seq 100000 >&2; echo done\"", 5000, out output));
+        Assert.Equal("done\n", output);
     }
 
     [Fact]

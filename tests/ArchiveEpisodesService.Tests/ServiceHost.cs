@@ -110,6 +110,8 @@ public class ServiceHost : IAsyncLifetime
             else
                 entry.Delete();
         }
+
+        File.SetUnixFileMode(DriveMountPoint, (UnixFileMode)Convert.ToInt32("755", 8));
     }
 }
 

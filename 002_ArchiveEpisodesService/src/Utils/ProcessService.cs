@@ -35,6 +35,9 @@ namespace ArchiveEpisodesService.Utils
                     oProcess.StartInfo.CreateNoWindow = true;
 
                     oProcess.Start();
+                    // читаем потоки вывода, пока процесс работает, чтобы он не встал на заполненном канале
+                    var outputReading = oProcess.StandardOutput.ReadToEndAsync();
+                    oProcess.BeginErrorReadLine();
 
                     // Ожидаем завершения процесса
                     if (!oProcess.WaitForExit(waitTimeoutMs))
@@ -44,7 +47,7 @@ namespace ArchiveEpisodesService.Utils
                     }
                     else
                     {
-                        outputString = oProcess.StandardOutput.ReadToEnd();
+                        outputString = outputReading.Result;
                         return true;
                     }
                     return false;

@@ -121,7 +121,7 @@ namespace ArchiveHosting
                  var indexStoragePath = Path.Combine(storageItem.MountPoint, "ArchiveServiceData");
                  var archAccessData = new ArchiveLogicDriveConfig(indexStoragePath,
                      storageItem.Id, indexStoragePath);
-                 var normalSpaceSize = (storageItem.TotalSizeMb - storageItem.MaxArchiveUsedSpaceMb) * 1024 * 1024;
+                 var normalSpaceSize = (storageItem.TotalSizeMb - storageItem.MaxArchiveUsedSpaceMb) * 1024L * 1024L;
                  var maxArchiveUsedSpace = storageItem.MaxArchiveUsedSpaceMb * 1024L * 1024L;
                  _archive.LoadLogicDriveFromDisk(archAccessData, normalSpaceSize, maxArchiveUsedSpace, false, false, false);
              }

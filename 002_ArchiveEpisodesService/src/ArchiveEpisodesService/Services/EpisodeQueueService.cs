@@ -231,6 +231,10 @@ namespace ArchiveEpisodesService.Services
                     StopInternal();
                     await InitializeQueueAsync();
                 }
+                catch (Exception ex)
+                {
+                    _logger.Error(ex, "Error reloading the queue after the episodes database restarted");
+                }
                 finally
                 {
                     _startStopSemaphore.Release();

@@ -35,8 +35,9 @@ internal class StorageRepository : IDriveRepository
 
         foreach (var driveData in driveDatas)
         {
-            if (Directory.Exists(driveData.MountPoint)) continue;
-            driveData.DriveStatus = DriveStatus.NotFound;
+            var driveStatus = Directory.Exists(driveData.MountPoint) ? DriveStatus.Ok : DriveStatus.NotFound;
+            if (driveData.DriveStatus == driveStatus) continue;
+            driveData.DriveStatus = driveStatus;
             driveDatasToUpdate.Add(driveData);
         }
 

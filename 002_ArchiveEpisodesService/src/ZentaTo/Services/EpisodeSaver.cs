@@ -107,16 +107,21 @@ internal class EpisodeSaver : IEpisodeSaver
             }
             finally
             {
-                if (_isEpisodeSavedSuccessfully)
+                try
                 {
-                    using(var cts = new CancellationTokenSource())
+                    if (_isEpisodeSavedSuccessfully)
                     {
-                        cts.CancelAfter(DownloadFramesTimeout);
-                        await archiveWriterStream.WaitWritingLastFrameAsync(cts.Token);
+                        using(var cts = new CancellationTokenSource())
+                        {
+                            cts.CancelAfter(DownloadFramesTimeout);
+                            await archiveWriterStream.WaitWritingLastFrameAsync(cts.Token);
+                        }
                     }
                 }
-
-                archiveWriterStream.CloseStream();
+                finally
+                {
+                    archiveWriterStream.CloseStream();
+                }
             }
 
             _isEpisodeSavingInProgress = false;
@@ -177,12 +182,20 @@ internal class EpisodeSaver : IEpisodeSaver
                 0,
                 ArchiveTypes.Temporary,
                 CancellationToken.None);
-        while (await readEnumerator.MoveToNextFrameAsync(CancellationToken.None))
+        try
         {
-            if (!archiveWriterStream.TryPrepareChainAsync(readEnumerator.CurrentFrame))
-                throw new Exceptions.IncorrectFramesSequenceExceptions(
-                    "Error initializing the recording flow into the archive.Invalid frame sequence");
-            _lastProcessedSeqNumber = readEnumerator.CurrentFrame.Id.NumInSeq;
+            while (await readEnumerator.MoveToNextFrameAsync(CancellationToken.None))
+            {
+                if (!archiveWriterStream.TryPrepareChainAsync(readEnumerator.CurrentFrame))
+                    throw new Exceptions.IncorrectFramesSequenceExceptions(
+                        "Error initializing the recording flow into the archive.Invalid frame sequence");
+                _lastProcessedSeqNumber = readEnumerator.CurrentFrame.Id.NumInSeq;
+            }
+        }
+        catch
+        {
+            archiveWriterStream.CloseStream();
+            throw;
         }
 
         return archiveWriterStream;

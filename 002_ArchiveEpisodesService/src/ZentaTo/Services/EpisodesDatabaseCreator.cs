@@ -51,6 +51,7 @@ public class EpisodesDatabaseCreator : IEpisodesDatabaseCreator
         try
         {
             await dbConnection.OpenAsync();
+            await DeleteDatabaseIfExist(dbConnection, databaseName);
             await CreateTablespaceAsync(dbConnection, tablespaceName, tablespaceDirectory);
             await CreateDatabaseAsync(dbConnection, databaseName, tablespaceName);
             await dbConnection.CloseAsync();
@@ -85,7 +86,7 @@ public class EpisodesDatabaseCreator : IEpisodesDatabaseCreator
 
     private void ChangeDirectoryPermission(string archiveServiceDirectoryPath)
     {
-        var arguments = "777 \"" + archiveServiceDirectoryPath + "\"";
+        var arguments = "a+x \"" + archiveServiceDirectoryPath + "\"";
         _logger.Information("Process command chmod " + arguments);
         _processService.LaunchProcessSilently("chmod", arguments, 2 * 1000, out var chmodResult);
         _logger.Information("chmod result: " + chmodResult);

@@ -316,6 +316,10 @@ public class EpisodeUploadQueueService : QueueServiceBase, IEpisodeQueue, IHoste
             ResetQueueInMemory();
             await RestoreQueueStateFromDbAsync();
         }
+        catch (Exception e)
+        {
+            _logger.Error(e, "Error reloading the queue after the episodes database restarted");
+        }
         finally
         {
             _queueAccessSemaphore.Release();
