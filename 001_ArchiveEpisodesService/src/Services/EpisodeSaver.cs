@@ -81,6 +81,11 @@ namespace ArchiveEpisodesService.Services
                     StatusInfo = exception.Message
                 };
             }
+            finally
+            {
+                if (currentWriteStream != null)
+                    await currentWriteStream.DisposeAsync();
+            }
 
             return new EpisodeUploadStatus()
             {

@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using ArchiveEpisodesService.Database;
+using ArchiveEpisodesService.Dtos;
 using ArchiveEpisodesService.Models;
 using Microsoft.Extensions.DependencyInjection;
 
@@ -14,9 +15,9 @@ namespace ArchiveEpisodesService.Services
             using var scope = ServiceActivator.GetScope();
             IEpisodeRepository episodeRepository = scope.ServiceProvider.GetService<IEpisodeRepository>();
 
-            EpisodeData episode = await episodeRepository!.GetEpisodeAsync(episodeId);
+            EpisodeData episode = await episodeRepository!.GetAsync(episodeId);
 
-            await episodeRepository.UpdateEpisodeAsync(episode.WithState(episodeStatus));
+            await episodeRepository.UpdateAsync(episode.WithState(episodeStatus));
         }
 
         public async Task UpdateEpisodeStateForRangeAsync(IEnumerable<long> episodeIds, EpisodeStatus episodeStatus)
@@ -24,9 +25,9 @@ namespace ArchiveEpisodesService.Services
             using var scope = ServiceActivator.GetScope();
             IEpisodeRepository episodeRepository = scope.ServiceProvider.GetService<IEpisodeRepository>();
 
-            List<EpisodeData> episodes = await episodeRepository!.GetEpisodesAsync(episodeIds);
+            List<EpisodeData> episodes = await episodeRepository!.GetRangeAsync(episodeIds);
 
-            await episodeRepository.UpdateEpisodeAsync(
+            await episodeRepository.UpdateAsync(
                 episodes
                     .Select(episode => episode.WithState(episodeStatus))
                     .ToList()
@@ -38,7 +39,10 @@ namespace ArchiveEpisodesService.Services
             using var scope = ServiceActivator.GetScope();
             IEpisodeRepository episodeRepository = scope.ServiceProvider.GetService<IEpisodeRepository>();
 
-            return await episodeRepository!.GetEpisodeWithState(episodeStatus);
+            return await episodeRepository!.GetAllAsync(new EpisodeSearchParams
+            {
+                EpisodeStatuses = new List<EpisodeStatus> { episodeStatus }
+            });
         }
     }
 }

@@ -116,6 +116,7 @@ namespace ArchiveEpisodesService.Services
                     episodeData = pendingEpisodeForEpisodeStorage
                         .FirstOrDefault(_ => _.Id == request.EpisodeId)
                 })
+                .Where(requestWithEpisode => requestWithEpisode.episodeData != null)
                 .Select(requestWithEpisode => new EpisodeQueueElement(
                     requestWithEpisode.episodeData!,
                     requestWithEpisode.request.DatabaseChunkPath,

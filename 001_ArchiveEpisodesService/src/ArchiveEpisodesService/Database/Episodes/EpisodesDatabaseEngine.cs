@@ -18,6 +18,8 @@ internal class EpisodesDatabaseEngine : IEpisodesDbContextProvider, IEpisodesDbS
 
     private volatile EpisodeDbContext? _episodesDbContext;
 
+    private readonly object _episodesDbContextLock = new();
+
     private readonly ConcurrentQueue<Func<Task>> _tasksToRunAfterEpisodesDbEngineRestarted = new();
 
     public EpisodesDbStatus CurrentStatus { get; private set; } = EpisodesDbStatus.Initializing;
@@ -56,7 +58,8 @@ internal class EpisodesDatabaseEngine : IEpisodesDbContextProvider, IEpisodesDbS
                 CurrentStatus = status;
         }
 
-        CurrentStatus = EpisodesDbStatus.Running;
+        if (CurrentStatus == EpisodesDbStatus.Initializing)
+            CurrentStatus = EpisodesDbStatus.Running;
 
         Task.Run(async () =>
         {
@@ -89,6 +92,7 @@ internal class EpisodesDatabaseEngine : IEpisodesDbContextProvider, IEpisodesDbS
 
         if (_episodesDbContext != null)
             await _episodesDbContext.DisposeAsync();
+        _episodesDbContext = null;
 
         var episodesDbInitializer = IoC.Instance.Resolve<IEpisodesDatabaseInitializer>();
         var episodesArchiveCopier = IoC.Instance.Resolve<IEpisodesDatabaseCopier>();
@@ -126,7 +130,7 @@ internal class EpisodesDatabaseEngine : IEpisodesDbContextProvider, IEpisodesDbS
 
                 var status = await episodesDbInitializer.InitializeEpisodesDbOnDriveAsync(drive);
 
-                if (status == EpisodesDbStatus.Running && driveConfigurations.Any(_ => _.Id == 0))
+                if (status == EpisodesDbStatus.Running && driveConfigurations.Any(_ => _.Id == Guid.Empty))
                 {
                     var drivesUpdatingTask = async () =>
                     {
@@ -154,37 +158,42 @@ internal class EpisodesDatabaseEngine : IEpisodesDbContextProvider, IEpisodesDbS
                     _tasksToRunAfterEpisodesDbEngineRestarted.Enqueue(drivesUpdatingTask);
                 }
 
-                CurrentStatus = status == EpisodesDbStatus.Running ? EpisodesDbStatus.Running : status;
+                if (status != EpisodesDbStatus.Running)
+                    CurrentStatus = status;
             }
             else if (drive.IsReadOnly && !drive.IsArchivingDisabled)
                 drive.IsReadOnly = false;
         }
 
-        CurrentStatus = EpisodesDbStatus.Running;
+        if (CurrentStatus == EpisodesDbStatus.Moving)
+            CurrentStatus = EpisodesDbStatus.Running;
     }
 
     public EpisodesDbStatus TryGetEpisodesDbContext(out EpisodeDbContext episodesDbContext)
     {
         if (CurrentStatus == EpisodesDbStatus.Running)
         {
-            if (_episodesDbContext == null)
+            lock (_episodesDbContextLock)
             {
-                var driveConfiguration = ArchiveStorageConfiguration.Instance.GetCurrentArchiveDrive()!;
+                if (_episodesDbContext == null)
+                {
+                    var driveConfiguration = ArchiveStorageConfiguration.Instance.GetCurrentArchiveDrive()!;
 
-                var episodeRepository = IoC.Instance.Resolve<EpisodeRepository>();
+                    var episodeRepository = IoC.Instance.Resolve<EpisodeRepository>();
 
-                var episodesDbName = episodeRepository.GetEpisodesDbName(driveConfiguration.BaseFolder!);
+                    var episodesDbName = episodeRepository.GetEpisodesDbName(driveConfiguration.BaseFolder!);
 
-                _episodesDbContext = new EpisodeDbContext(driveConfiguration, episodesDbName);
+                    _episodesDbContext = IoC.Instance.Resolve<IEpisodesDbContextFactory>().Create(episodesDbName);
+                }
+
+                episodesDbContext = _episodesDbContext;
             }
-
-            episodesDbContext = _episodesDbContext;
 
             return CurrentStatus;
         }
         else
         {
-            episodesDbContext = new EpisodeDbContext();
+            episodesDbContext = null;
 
             return CurrentStatus;
         }
