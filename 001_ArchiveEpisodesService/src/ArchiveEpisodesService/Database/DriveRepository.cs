@@ -18,17 +18,12 @@ namespace ArchiveEpisodesService.Database
 
         public async Task<List<DriveData>> GetAllAsync()
         {
-            var dbContext = _dbContext;
-            var entities = dbContext.Drives;
-            var res = await entities.ToListAsync();
-            return res;
+            return await _dbContext.Drives.ToListAsync();
         }
 
         public async Task<List<DriveData>> GetByIdsAsync(List<Guid> ids)
         {
-            var dbContext = _dbContext;
-            var entities = dbContext.Drives;
-            var res = from entity in entities
+            var res = from entity in _dbContext.Drives
                 where ids.Any(id => id == entity.Id)
                 select entity;
             return await res.ToListAsync();
@@ -36,23 +31,19 @@ namespace ArchiveEpisodesService.Database
 
         public async Task<DriveData> GetByIdAsync(Guid driveId)
         {
-            var dbContext = _dbContext;
-            var entity = await dbContext.Drives.FindAsync(driveId);
-            return entity;
+            return await _dbContext.Drives.FindAsync(driveId);
         }
 
         public async Task UpdateAsync(List<DriveData> drives)
         {
-            var dbContext = _dbContext;
-            dbContext.Drives.UpdateRange(drives);
-            await dbContext.SaveChangesAsync();
+            _dbContext.Drives.UpdateRange(drives);
+            await _dbContext.SaveChangesAsync();
         }
 
         public async Task AddAsync(DriveData drive)
         {
-            var dbContext = _dbContext;
-            dbContext.Drives.Add(drive);
-            await dbContext.SaveChangesAsync();
+            _dbContext.Drives.Add(drive);
+            await _dbContext.SaveChangesAsync();
         }
     }
 }

@@ -53,7 +53,7 @@ namespace ArchiveEpisodesService.Database
             if (episodeSearchParams.EpisodeStatuses != null)
             {
                 items = items.Where(it =>
-                    episodeSearchParams.EpisodeStatuses.Contains((EpisodeStatus)it.Status));
+                    episodeSearchParams.EpisodeStatuses.Contains(it.Status));
             }
             
             if (episodeSearchParams.CameraIds != null)

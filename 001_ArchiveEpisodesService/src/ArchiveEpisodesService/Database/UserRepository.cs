@@ -16,22 +16,14 @@ namespace ArchiveEpisodesService.Database
 
         public async Task<UserData> GetByUsernameAsync(string username)
         {
-            var context = _userDbContext;
-            {
-                var userData = await context.Users.SingleOrDefaultAsync(_ => _.Username == username);
-
-                return userData;
-            }
+            return await _userDbContext.Users.SingleOrDefaultAsync(_ => _.Username == username);
         }
 
         public async Task UpdateAsync(UserData userData)
         {
-            var context = _userDbContext;
-            {
-                context.Users.Update(userData);
+            _userDbContext.Users.Update(userData);
 
-                await context.SaveChangesAsync();
-            }
+            await _userDbContext.SaveChangesAsync();
         }
     }
 }

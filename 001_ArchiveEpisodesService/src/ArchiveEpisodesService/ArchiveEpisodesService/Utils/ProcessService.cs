@@ -22,7 +22,7 @@ namespace ArchiveEpisodesService.Utils
             proc.StartInfo.Arguments = pargs;
             proc.Start();
 
-            outputString = proc.StandardOutput.ReadToEnd().ToString();
+            outputString = proc.StandardOutput.ReadToEnd();
 
             if (proc.WaitForExit(waitTimeoutMs))
             {
