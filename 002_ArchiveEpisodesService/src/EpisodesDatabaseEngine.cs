@@ -127,10 +127,10 @@ namespace ArchiveEpisodesService.Database.Episodes
 
             var oldEpisodesDrive = _episodesDrive;
             var currentEpisodesDrive = currentConfiguration.ArchiveEpisodesDrive;
-            var isEpisodesDriveChanged = oldEpisodesDrive != null && oldEpisodesDrive.Equals(currentEpisodesDrive)
+            var isEpisodesDriveUnchanged = oldEpisodesDrive != null && oldEpisodesDrive.Equals(currentEpisodesDrive)
                                      || oldEpisodesDrive == null && currentEpisodesDrive == null;
 
-            if (isEpisodesDriveChanged)
+            if (isEpisodesDriveUnchanged)
             {
                 return false;
             }

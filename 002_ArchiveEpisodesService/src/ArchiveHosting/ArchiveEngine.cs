@@ -26,7 +26,7 @@ namespace ArchiveHosting
         private readonly IDrivesInfoProvider _drivesInfoProvider;
         private readonly IMapper _mapper;
         private readonly ILogger _logger;
-        private ArchiveStorageDriveConfiguration _currentArchiveStorageConfiguration =
+        private ArchiveStorageDriveConfiguration _currentEpisodesDrive =
             ArchiveStorageDriveConfiguration.Empty;
 
         public ArchiveEngine(IServiceProvider serviceProvider,
@@ -44,7 +44,7 @@ namespace ArchiveHosting
 
         public async Task StartAsync(CancellationToken cancellationToken)
         {
-            _currentArchiveStorageConfiguration = _archiveStorageConfigurationProvider.GetArchiveStorageConfiguration().ArchiveEpisodesDrive;
+            _currentEpisodesDrive = _archiveStorageConfigurationProvider.GetArchiveStorageConfiguration().ArchiveEpisodesDrive;
             _archiveStorageConfigurationProvider.ArchiveStorageConfigurationChanged += CheckChangeArchiveStorageConfiguration;
             await _configCheckLock.WaitAsync(cancellationToken);
             try
@@ -63,7 +63,7 @@ namespace ArchiveHosting
             await _configCheckLock.WaitAsync(cancellationToken);
             try
             {
-                WaitOneMinute();
+                StopArchive();
             }
             finally
             {
@@ -78,11 +78,11 @@ namespace ArchiveHosting
                 await _configCheckLock.WaitAsync();
                 try
                 {
-                    var newArchiveStorageConfiguration = storageConfiguration.ArchiveEpisodesDrive;
-                    var changed = !_currentArchiveStorageConfiguration.Equals(newArchiveStorageConfiguration);
+                    var newEpisodesDrive = storageConfiguration.ArchiveEpisodesDrive;
+                    var changed = !_currentEpisodesDrive.Equals(newEpisodesDrive);
                     if (!changed)
                         return;
-                    _currentArchiveStorageConfiguration = newArchiveStorageConfiguration;
+                    _currentEpisodesDrive = newEpisodesDrive;
                     await ArchiveConfigurationChanged();
                 }
                 finally
@@ -94,13 +94,13 @@ namespace ArchiveHosting
 
         private async Task ArchiveConfigurationChanged()
         {
-            WaitOneMinute();
+            StopArchive();
             await StartArchive();
         }
 
         private async Task StartArchive()
         {
-            if (_currentArchiveStorageConfiguration.IsEmpty)
+            if (_currentEpisodesDrive.IsEmpty)
             {
                 _logger.Information("No disc is selected for the episodes archive.");
                 return;
@@ -108,39 +108,39 @@ namespace ArchiveHosting
 
             using var scope = _serviceProvider.CreateScope();
             var driveRepo = scope.ServiceProvider.GetService<IDriveRepository>();
-            var baseArchPath = GetArchivePath(_currentArchiveStorageConfiguration);
+            var archiveConfig = CreateArchiveConfig(_currentEpisodesDrive);
 
-            _archive.Init(baseArchPath, false, new FakeArchiveDrivesService(_drivesInfoProvider), new FakeFrameDecodingService(), new FakeCommonConfigReader());
-            _archive.AddRing(_currentArchiveStorageConfiguration.DriveId, false);
+            _archive.Init(archiveConfig, false, new FakeArchiveDrivesService(_drivesInfoProvider), new FakeFrameDecodingService(), new FakeCommonConfigReader());
+            _archive.AddRing(_currentEpisodesDrive.DriveId, false);
 
-             var archivesParams = await driveRepo.GetByIdsAsync(new List<Guid> {_currentArchiveStorageConfiguration.DriveId});
+             var archiveDrives = await driveRepo.GetByIdsAsync(new List<Guid> {_currentEpisodesDrive.DriveId});
 
 
-             foreach (var storageItem in archivesParams)
+             foreach (var archiveDrive in archiveDrives)
              {
-                 var indexStoragePath = Path.Combine(storageItem.MountPoint, "ArchiveServiceData");
-                 var archAccessData = new ArchiveLogicDriveConfig(indexStoragePath,
-                     storageItem.Id, indexStoragePath);
-                 var normalSpaceSize = (storageItem.TotalSizeMb - storageItem.MaxArchiveUsedSpaceMb) * 1024L * 1024L;
-                 var maxArchiveUsedSpace = storageItem.MaxArchiveUsedSpaceMb * 1024L * 1024L;
-                 _archive.LoadLogicDriveFromDisk(archAccessData, normalSpaceSize, maxArchiveUsedSpace, false, false, false);
+                 var indexStoragePath = Path.Combine(archiveDrive.MountPoint, "ArchiveServiceData");
+                 var logicDriveConfig = new ArchiveLogicDriveConfig(indexStoragePath,
+                     archiveDrive.Id, indexStoragePath);
+                 var normalSpaceSize = (archiveDrive.TotalSizeMb - archiveDrive.MaxArchiveUsedSpaceMb) * 1024L * 1024L;
+                 var maxArchiveUsedSpace = archiveDrive.MaxArchiveUsedSpaceMb * 1024L * 1024L;
+                 _archive.LoadLogicDriveFromDisk(logicDriveConfig, normalSpaceSize, maxArchiveUsedSpace, false, false, false);
              }
 
-             var arch = _mapper.Map<List<ArchiveDriveSettings>>(archivesParams);
+             var drivesSettings = _mapper.Map<List<ArchiveDriveSettings>>(archiveDrives);
 
-             var periodLength = 16L * 1024 * 1024;
-             var useAutoMax = false;
-             _archive.InitializeNewArchive(baseArchPath, arch, null, periodLength, useAutoMax);
+             var oneFileLengthInBytes = 16L * 1024 * 1024;
+             var readonlyMode = false;
+             _archive.InitializeNewArchive(archiveConfig, drivesSettings, null, oneFileLengthInBytes, readonlyMode);
 
              _archive.Start();
         }
 
-        public void WaitOneMinute()
+        public void StopArchive()
         {
             _archive.StopAndWaitThread(60000);
         }
 
-        private ArchiveConfig GetArchivePath(ArchiveStorageDriveConfiguration driveConfiguration)
+        private ArchiveConfig CreateArchiveConfig(ArchiveStorageDriveConfiguration driveConfiguration)
         {
             var result = new ArchiveConfig(Path.Combine(driveConfiguration.MountPoint, "ArchiveEpisodes"))
             {

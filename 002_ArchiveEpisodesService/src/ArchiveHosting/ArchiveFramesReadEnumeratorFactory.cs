@@ -6,16 +6,15 @@ namespace ArchiveHosting
 {
     internal class ArchiveFramesReadEnumeratorFactory : IArchiveFramesReadEnumeratorFactory
     {
-        private readonly IArchiveReader _archive;
-        public ArchiveFramesReadEnumeratorFactory(IArchiveReader archive)
+        private readonly IArchiveReader _archiveReader;
+        public ArchiveFramesReadEnumeratorFactory(IArchiveReader archiveReader)
         {
-            _archive = archive;
+            _archiveReader = archiveReader;
         }
         public IArchiveFramesReadEnumerator CreateArchiveFramesReaderEnumerator(ArchiveFramesReceiverParams
-                camSettings, int frameQueueRetryDelayMs, LongTermArchiveService.Archive.NewArchive.ArchiveTypes recordType, CancellationToken token)
+                framesReceiverParams, int bufferedReadPortion, LongTermArchiveService.Archive.NewArchive.ArchiveTypes archiveType, CancellationToken archiveReadingCancellationToken)
         {
-            var frameReceiver = new ArchiveFramesReadEnumerator(_archive, camSettings, frameQueueRetryDelayMs, recordType, token);
-            return frameReceiver;
+            return new ArchiveFramesReadEnumerator(_archiveReader, framesReceiverParams, bufferedReadPortion, archiveType, archiveReadingCancellationToken);
         }
     }
 }

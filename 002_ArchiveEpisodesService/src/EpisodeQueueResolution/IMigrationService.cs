@@ -11,8 +11,8 @@ namespace EpisodeQueueResolution
 
     public interface IMigrationService
     {
-        Task<ArchiveEpisodesService.Services.DatabaseMigration.MigrationStatus> GetMigrationStatusAsync(Guid connectionId);
-        Task<bool> MigrateExternalEpisodeUsersAsync(Guid connectionId, Dictionary<Guid, ArchiveEpisodesService.Models.ExternalUserInfo> episodes);
+        Task<ArchiveEpisodesService.Services.DatabaseMigration.MigrationStatus> GetMigrationStatusAsync(Guid systemId);
+        Task<bool> MigrateExternalEpisodeUsersAsync(Guid systemId, Dictionary<Guid, ArchiveEpisodesService.Models.ExternalUserInfo> newExternalUserInfoByOldUserIds);
     }
 
     internal interface IStorageDriveValidator

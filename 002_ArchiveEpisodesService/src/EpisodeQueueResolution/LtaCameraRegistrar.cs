@@ -21,13 +21,12 @@ namespace EpisodeQueueResolution
 
         public ArchiveContracts.ArchiveHandle OpenArchive(ArchiveTypes archiveType, Guid archiveId)
         {
-            Guid id = archiveId;
-            var cls = archiveClient.OpenArchive(ArchiveTypes.LongTerm, id);
-            var camConfg = ArchiveContracts.ChannelConfigurator.FromChannel(new SecChannel());
-            var sd = archiveClient.AddChannel(id, "LTA Camera", ArchiveChannelType.Video, camConfg);
+            var archiveHandle = archiveClient.OpenArchive(ArchiveTypes.LongTerm, archiveId);
+            var channelConfigurator = ArchiveContracts.ChannelConfigurator.FromChannel(new SecChannel());
+            var isAdded = archiveClient.AddChannel(archiveId, "LTA Camera", ArchiveChannelType.Video, channelConfigurator);
             archiveClient.SaveConfiguration();
-            Console.WriteLine("The camera is added " + sd);
-            return cls;
+            Console.WriteLine("The camera is added " + isAdded);
+            return archiveHandle;
         }
     }
 

@@ -18,11 +18,11 @@ internal class ArchiveFragmentsProvider
         _archiveReader = archiveReader;
     }
 
-    public List<RecordFragment> GetFragments(Guid channelid, DateTime fromTime, DateTime toTime, ArchiveTypes archiveType = ArchiveTypes.DeepArchive)
+    public List<RecordFragment> GetFragments(Guid channelId, DateTime fromTime, DateTime toTime, ArchiveTypes archiveType = ArchiveTypes.DeepArchive)
     {
         try
         {
-            using var reader = _archiveReader.TryCreateNewArchiveMediaReader(new MediaDescription(archiveType, MediaTypes.Video, channelid));
+            using var reader = _archiveReader.TryCreateNewArchiveMediaReader(new MediaDescription(archiveType, MediaTypes.Video, channelId));
 
             var fragments = reader.FindFragments(fromTime, toTime);
 

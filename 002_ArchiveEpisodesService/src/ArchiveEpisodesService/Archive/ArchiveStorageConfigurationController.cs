@@ -81,12 +81,10 @@ public class ArchiveStorageConfigurationController : IArchiveStorageConfiguratio
 	{
 		var archiveEpisodesDrive = await GetArchiveEpisodesDriveOrEmptyAsync();
 		
-		var archiveListeningConfiguration = new ArchiveStorageConfiguration
+		return new ArchiveStorageConfiguration
 		{
 			ArchiveEpisodesDrive = archiveEpisodesDrive
 		};
-
-		return archiveListeningConfiguration;
 	}
 
 	private async Task<ArchiveStorageDriveConfiguration> GetArchiveEpisodesDriveOrEmptyAsync()

@@ -8,9 +8,9 @@ public class FramesMappingProfile : AutoMapper.Profile
 	public FramesMappingProfile()
 	{
 		this.CreateMap<Dtos.RawFrameWrapperDto, RawFrameWrapper>()
-			.ConvertUsing(new global::ArchiveEpisodesService.AutoMapProfiles.Converters.RawFrameWrapperConverter());
+			.ConvertUsing(new RawFrameWrapperConverter());
 
 		this.CreateMap<RawFrameWrapper, Dtos.RawFrameWrapperDto>()
-			.ConvertUsing(new global::ArchiveEpisodesService.AutoMapProfiles.Converters.RawFrameWrapperConverter());
+			.ConvertUsing(new RawFrameWrapperConverter());
 	}
 }

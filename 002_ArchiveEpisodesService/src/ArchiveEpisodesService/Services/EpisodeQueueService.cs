@@ -285,15 +285,15 @@ namespace ArchiveEpisodesService.Services
         {
             try
             {
-                List<EpisodeQueueElement> uploadingPausedEpisodes;
+                List<EpisodeQueueElement> queuedEpisodes;
 
                 lock (_lockerObj)
                 {
-                    uploadingPausedEpisodes = _episodes.ToList();
+                    queuedEpisodes = _episodes.ToList();
                     _episodes.Clear();
                 }
                 
-                var episodeIds = uploadingPausedEpisodes.Select(x => x.Id);
+                var episodeIds = queuedEpisodes.Select(x => x.Id);
                 await _episodeStateService.UpdateEpisodeStateForRangeAsync(episodeIds, 
                                                                            EpisodeStatus.NotEnoughSpace);
             }

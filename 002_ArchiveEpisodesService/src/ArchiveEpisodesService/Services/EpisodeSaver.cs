@@ -74,13 +74,13 @@ internal class EpisodeSaver : IEpisodeSaver
                         packageSavedFramesCount = 0;
                     }
 
-                    var receiveFrames = _mapper.Map<RawFrameWrapper>(frame);
+                    var receivedFrame = _mapper.Map<RawFrameWrapper>(frame);
 
-                    if (_lastProcessedSeqNumber == 0 || receiveFrames.Id.NumInSeq == _lastProcessedSeqNumber + 1 ||
-                        receiveFrames.DependenciesCount <= 0)
+                    if (_lastProcessedSeqNumber == 0 || receivedFrame.Id.NumInSeq == _lastProcessedSeqNumber + 1 ||
+                        receivedFrame.DependenciesCount <= 0)
                     {
-                        var archvieFrameWriteStatus = archiveWriterStream.TryWriteAsync(receiveFrames);
-                        if (archvieFrameWriteStatus == ArchvieFrameWriteStatus.FramesQueueBroken)
+                        var frameWriteStatus = archiveWriterStream.TryWriteAsync(receivedFrame);
+                        if (frameWriteStatus == ArchvieFrameWriteStatus.FramesQueueBroken)
                         {
                             _logger.Error("Error while maintaining the Episode frame.The sequence of frames is broken.");
                             await _episodeQueueManager.UpdateEpisodeStatusAsync(_currentEpisode.Id,
@@ -89,7 +89,7 @@ internal class EpisodeSaver : IEpisodeSaver
                             return EpisodeUploadStatus.UnknownError;
                         }
 
-                        if (archvieFrameWriteStatus == ArchvieFrameWriteStatus.NotEnoughSpace)
+                        if (frameWriteStatus == ArchvieFrameWriteStatus.NotEnoughSpace)
                         {
                             _logger.Error("Error while maintaining the Episode frame.Perhaps lacking space on the disk.");
                             await _episodeQueueManager.UpdateEpisodeStatusAsync(_currentEpisode.Id,
@@ -101,7 +101,7 @@ internal class EpisodeSaver : IEpisodeSaver
                         if (isNoFrameArchivedYet)
                             isNoFrameArchivedYet = false;
 
-                        _lastProcessedSeqNumber = receiveFrames.Id.NumInSeq;
+                        _lastProcessedSeqNumber = receivedFrame.Id.NumInSeq;
                     }
                 }
             }

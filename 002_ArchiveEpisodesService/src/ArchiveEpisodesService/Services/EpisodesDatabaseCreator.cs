@@ -94,11 +94,11 @@ public class EpisodesDatabaseCreator : IEpisodesDatabaseCreator
 
     private void ChangeDirectoryOwnerToPostgres(string databaseDirectoryName)
     {
-        const string postgresAutenfiction = "-R postgres:postgres";
-        var arguments = postgresAutenfiction + " \"" + databaseDirectoryName + "\"";
+        const string postgresOwner = "-R postgres:postgres";
+        var arguments = postgresOwner + " \"" + databaseDirectoryName + "\"";
         _logger.Information("Process command chown " + arguments);
-        _processService.LaunchProcessSilently("chown", arguments, 2 * 1000, out var chmodResult);
-        _logger.Information("chown result: " + chmodResult);
+        _processService.LaunchProcessSilently("chown", arguments, 2 * 1000, out var chownResult);
+        _logger.Information("chown result: " + chownResult);
     }
 
     private static async Task DeleteTablespaceIfExist(NpgsqlConnection dbConnection, string tablespaceName)
