@@ -3,7 +3,7 @@ using Microsoft.AspNetCore.Authorization;
 namespace ArchiveEpisodesService.Authorization {
     public partial class BasicAuthorizationAttribute : AuthorizeAttribute {
         public BasicAuthorizationAttribute() {
-            Policy = "BasicAuthentication";
+            Policy = PolicyName;
         }
     }
 }
