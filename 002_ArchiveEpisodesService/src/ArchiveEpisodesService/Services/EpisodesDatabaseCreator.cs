@@ -67,7 +67,6 @@ public class EpisodesDatabaseCreator : IEpisodesDatabaseCreator
     private static async Task CreateDatabaseAsync(NpgsqlConnection dbConnection, string databaseName,
         string tablespaceName)
     {
-        await DeleteDatabaseIfExist(dbConnection, databaseName);
         var createDatabaseCommand = dbConnection.CreateCommand();
         createDatabaseCommand.CommandText = "CREATE DATABASE " + databaseName + " TABLESPACE = " + tablespaceName;
         await createDatabaseCommand.ExecuteNonQueryAsync();
