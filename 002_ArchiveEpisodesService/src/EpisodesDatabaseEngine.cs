@@ -47,10 +47,9 @@ namespace ArchiveEpisodesService.Database.Episodes
             _logger.Information("Starting episodes db engine as hosted service");
             _archiveStorageConfigurationProvider.ArchiveStorageConfigurationChanged += OnArchiveStorageConfigurationChanged;
 
+            await _startSemaphore.WaitAsync(cancellationToken);
             try
             {
-                await _startSemaphore.WaitAsync(cancellationToken);
-
                 UpdateEpisodesDriveFromConfiguration();
                 await StartInternalAsync();
             }
@@ -69,9 +68,9 @@ namespace ArchiveEpisodesService.Database.Episodes
             _logger.Information("Stopping episodes db engine as hosted service");
             _archiveStorageConfigurationProvider.ArchiveStorageConfigurationChanged -= OnArchiveStorageConfigurationChanged;
 
+            await _startSemaphore.WaitAsync(cancellationToken);
             try
             {
-                await _startSemaphore.WaitAsync(cancellationToken);
                 StopInternal();
             }
             finally
@@ -135,6 +134,7 @@ namespace ArchiveEpisodesService.Database.Episodes
                 return false;
             }
 
+            StopInternal();
             _episodesDrive = currentEpisodesDrive;
             return true;
         }
@@ -197,7 +197,7 @@ namespace ArchiveEpisodesService.Database.Episodes
         {
             try
             {
-                var episodesDbContext = _episodesDbContextFactory.Create(episodesDbName);
+                await using var episodesDbContext = _episodesDbContextFactory.Create(episodesDbName);
                 var episodesRepo = new EpisodeRepository(EpisodesDbStatus.Ready, episodesDbContext);
 
                 var searchParam = new EpisodeSearchParams { EpisodeStatuses = new List<EpisodeStatus> { EpisodeStatus.InQueue } };

@@ -37,6 +37,16 @@ public class MigrationTests(ConfiguredServiceHost service) : IClassFixture<Confi
     }
 
     [Fact]
+    public async Task ConcurrentMigrationsOfOneSystemEndCompleted()
+    {
+        Guid systemId = Guid.NewGuid(), user = Guid.NewGuid();
+
+        await Task.WhenAll(Enumerable.Range(0, 8).Select(_ => MigrateAsync(service.Root, systemId, user, Guid.NewGuid())));
+
+        Assert.Equal(Completed, await service.Root.GetFromJsonAsync<int>($"api/v1/migration/status/{systemId}"));
+    }
+
+    [Fact]
     public async Task MigrationRoutesNeedCredentials()
     {
         var anonymous = ServiceHost.Client(null, null);

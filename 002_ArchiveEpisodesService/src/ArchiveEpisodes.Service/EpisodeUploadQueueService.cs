@@ -289,16 +289,21 @@ public class EpisodeUploadQueueService : QueueServiceBase, IEpisodeQueue, IHoste
 
             lock (_locker)
             {
-                readyToUploadEpisode = _episodesQueue.First();
+                readyToUploadEpisode = _episodesQueue.FirstOrDefault();
+                if (readyToUploadEpisode == null)
+                    return;
                 episodeId = readyToUploadEpisode.Id;
                 _episodesQueue.Remove(readyToUploadEpisode);
             }
 
             await _episodeStatusRepository.UpdateEpisodeStatus(episodeId, EpisodeStatus.ConnectionError);
 
-            if (_episodesQueue.Count > 0 && _fileDeleteTimer.Enabled == false)
+            lock (_locker)
             {
-                _fileDeleteTimer.Start();
+                if (_episodesQueue.Count > 0 && _fileDeleteTimer.Enabled == false)
+                {
+                    _fileDeleteTimer.Start();
+                }
             }
         }
         catch (Exception e)

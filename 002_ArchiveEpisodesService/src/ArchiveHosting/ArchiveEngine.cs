@@ -85,6 +85,10 @@ namespace ArchiveHosting
                     _currentEpisodesDrive = newEpisodesDrive;
                     await ArchiveConfigurationChanged();
                 }
+                catch (Exception ex)
+                {
+                    _logger.Error(ex, "Error while restarting the archive after a storage configuration change");
+                }
                 finally
                 {
                     _configCheckLock.Release();

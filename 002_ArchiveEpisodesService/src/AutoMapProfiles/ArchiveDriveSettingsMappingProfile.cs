@@ -46,7 +46,7 @@ namespace ArchiveEpisodesService.AutoMapProfiles
                 case DriveStatus.NotFound:
                     return ArchiveDriveStatus.NotFound;
                 default:
-                    throw new ArgumentOutOfRangeException(
+                    throw new ArgumentOutOfRangeException(nameof(driveStatus),
                         $"For {driveStatus} Not specified appropriate status {nameof(ArchiveDriveStatus)}");
             }
         }

@@ -8,6 +8,7 @@ using ArchiveEpisodesService.Models;
 using AutoMapper;
 using Microsoft.Extensions.Hosting;
 using Microsoft.Extensions.DependencyInjection;
+using Serilog;
 
 namespace ArchiveEpisodesService.Archive;
 
@@ -18,15 +19,17 @@ public class ArchiveStorageConfigurationController : IArchiveStorageConfiguratio
 {
 	private readonly IServiceProvider _serviceProvider;
 	private readonly IMapper _mapper;
+	private readonly ILogger _logger;
 	private ArchiveStorageConfiguration _currentConfiguration;
 	private readonly SemaphoreSlim _archiveRestartSemaphore = new SemaphoreSlim(1, 1);
 	
 	public event Action<ArchiveStorageConfiguration> ArchiveStorageConfigurationChanged;
    
-	public ArchiveStorageConfigurationController(IServiceProvider serviceProvider, IMapper mapper)
+	public ArchiveStorageConfigurationController(IServiceProvider serviceProvider, IMapper mapper, ILogger logger)
 	{
 		_serviceProvider = serviceProvider;
 		_mapper = mapper;
+		_logger = logger;
 	}
 	
 	public async Task StartAsync(CancellationToken cancellationToken)
@@ -44,7 +47,14 @@ public class ArchiveStorageConfigurationController : IArchiveStorageConfiguratio
 	{
 		Task.Run(async () =>
 		{
-			await CheckIfArchiveStorageConfigurationChangedAsync();
+			try
+			{
+				await CheckIfArchiveStorageConfigurationChangedAsync();
+			}
+			catch (Exception ex)
+			{
+				_logger.Error(ex, "Error while checking the archive storage configuration for changes");
+			}
 		});
 	}
 

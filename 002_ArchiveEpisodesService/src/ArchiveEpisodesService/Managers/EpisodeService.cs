@@ -1,5 +1,6 @@
 using ArchiveEpisodesService.Database;
 using ArchiveEpisodesService.Dtos;
+using ArchiveEpisodesService.Exceptions;
 using ArchiveEpisodesService.Models;
 using AutoMapper;
 using FluentValidation;
@@ -71,7 +72,7 @@ internal class EpisodeService(
         var episode = await _episodeRepository.GetAsync(id);
         if (episode is null)
         {
-            throw new EpisodeConflictException();
+            throw new EpisodeNotFoundException();
         }
 
         return _mapper.Map<EpisodeResponseDto>(episode);

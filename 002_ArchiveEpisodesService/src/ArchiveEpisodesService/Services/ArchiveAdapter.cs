@@ -16,7 +16,7 @@ namespace ArchiveEpisodes.Service
 
         public ArchiveRecord CreateArchiveRecord(ArchiveTypes archiveType, Guid channelId)
         {
-            var archiveRecord = _archiveDeviceService.CreateArchiveRecord(ArchiveTypes.LongTerm, channelId);
+            var archiveRecord = _archiveDeviceService.CreateArchiveRecord(archiveType, channelId);
             var channelSecurity = ArchiveChannelSecurity.Create2(new SecChannel());
             var isAdded = _archiveDeviceService.AddChannel(channelId, "LTA Camera", ArchiveChannelType.Camera, channelSecurity);
             _archiveDeviceService.ApplyChanges();

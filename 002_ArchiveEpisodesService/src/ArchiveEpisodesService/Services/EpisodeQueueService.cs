@@ -185,9 +185,9 @@ namespace ArchiveEpisodesService.Services
         {
             _episodesDbStatusProvider.EpisodesDbEngineRestarted += OnEpisodesDbEngineRestarted;
 
+            await _startStopSemaphore.WaitAsync(cancellationToken);
             try
             {
-                await _startStopSemaphore.WaitAsync(cancellationToken);
                 await InitializeQueueAsync();
             }
             finally
@@ -200,9 +200,9 @@ namespace ArchiveEpisodesService.Services
         {
             _episodesDbStatusProvider.EpisodesDbEngineRestarted -= OnEpisodesDbEngineRestarted;
 
+            await _startStopSemaphore.WaitAsync(cancellationToken);
             try
             {
-                await _startStopSemaphore.WaitAsync(cancellationToken);
                 StopInternal();
             }
             finally
@@ -312,16 +312,21 @@ namespace ArchiveEpisodesService.Services
 
                 lock (_lockerObj)
                 {
-                    var episode = _episodes.First();
+                    var episode = _episodes.FirstOrDefault();
+                    if (episode == null)
+                        return;
                     episodeId = episode.Id;
                     _episodes.Remove(episode);
                 }
 
                 await _episodeStateService.UpdateEpisodeStateAsync(episodeId, EpisodeStatus.ConnectionError);
 
-                if (_episodes.Count > 0 && !_startUploadTimer.Enabled)
+                lock (_lockerObj)
                 {
-                    _startUploadTimer.Start();
+                    if (_episodes.Count > 0 && !_startUploadTimer.Enabled)
+                    {
+                        _startUploadTimer.Start();
+                    }
                 }
             }
             catch (Exception ex)

@@ -47,7 +47,7 @@ public class EpisodesDatabaseCreator : IEpisodesDatabaseCreator
         var databaseName = $"episodes_db_drive_{driveId:N}";
         var connectionString = _configuration.GetConnectionString("DatabaseConnectionTemplateWithoutDbName");
         var connectionStringWithDbName = string.Format(connectionString, "postgres");
-        var dbConnection = new NpgsqlConnection(connectionStringWithDbName);
+        await using var dbConnection = new NpgsqlConnection(connectionStringWithDbName);
         try
         {
             await dbConnection.OpenAsync();

@@ -56,12 +56,12 @@ internal class MigrationService : IMigrationService
             return false;
         }
 
-        if (_unfinishedMigrations.TryGetValue(systemId, out var status) && status == MigrationStatus.InProgress)
+        if (!_unfinishedMigrations.TryAdd(systemId, MigrationStatus.InProgress)
+            && !_unfinishedMigrations.TryUpdate(systemId, MigrationStatus.InProgress, MigrationStatus.Error))
         {
             return false;
         }
 
-        _unfinishedMigrations[systemId] = MigrationStatus.InProgress;
         try
         {
             using var scope = _serviceProvider.CreateScope();
