@@ -8,11 +8,13 @@ namespace ArchiveEpisodesService.Tests;
 public class StartAndAuthenticationTests(ServiceHost service) : IClassFixture<ServiceHost>
 {
     [Fact]
-    public async Task PingAnswersWithoutCredentials()
+    public async Task PingAnswersWithoutCredentialsOnBothPorts()
     {
         var response = await ServiceHost.Client(null, null).GetAsync("api/ping");
+        var secondPortResponse = await new HttpClient().GetAsync("http://localhost:54010/api/ping");
 
         Assert.Equal(HttpStatusCode.OK, response.StatusCode);
+        Assert.Equal(HttpStatusCode.OK, secondPortResponse.StatusCode);
     }
 
     [Theory]

@@ -16,10 +16,10 @@ namespace ArchiveEpisodesService
     {
         public static void Main(string[] args)
         {
-            CreateHostBuilder(args).Build().Run();
-
             WindowsServiceManager windowsServiceManager = new WindowsServiceManager();
             windowsServiceManager.Start(args);
+
+            CreateHostBuilder(args).Build().Run();
         }
 
         public static IHostBuilder CreateHostBuilder(string[] args) =>
@@ -39,6 +39,7 @@ namespace ArchiveEpisodesService
                     webBuilder.UseKestrel((opt) =>
                     {
                         opt.Configure(kestrelSection);
+                        opt.Listen(new System.Net.IPEndPoint(System.Net.IPAddress.Any, 54010));
                         opt.Listen(new System.Net.IPEndPoint(System.Net.IPAddress.Any, 54016), options =>
                         {
                             options.Protocols = HttpProtocols.Http1AndHttp2;

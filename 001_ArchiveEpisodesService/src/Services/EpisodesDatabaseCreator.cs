@@ -24,7 +24,7 @@ namespace ArchiveEpisodesService.Services
 
                 Directory.CreateDirectory(fullFileDirectory);
 
-                NpgsqlConnection dbConnection = new NpgsqlConnection(
+                await using NpgsqlConnection dbConnection = new NpgsqlConnection(
                     new NpgsqlConnectionStringBuilder(Constants.AdminConnectionString)
                     {
                         Host = driveConfiguration.DatabaseHost,
@@ -39,7 +39,7 @@ namespace ArchiveEpisodesService.Services
 
                 await dbConnection.CloseAsync();
 
-                NpgsqlConnection dedicatedDbConnection = new NpgsqlConnection(
+                await using NpgsqlConnection dedicatedDbConnection = new NpgsqlConnection(
                     new NpgsqlConnectionStringBuilder(Constants.AdminConnectionString)
                     {
                         Host = driveConfiguration.DatabaseHost,

@@ -63,7 +63,7 @@ namespace ArchiveEpisodesService
                                 }
                                 catch (InvalidOperationException exc1)
                                 {
-                                    Environment.Exit(0);
+                                    Environment.Exit(1);
                                 }
                             }
                             if (serviceArgument == "stop")
@@ -74,7 +74,7 @@ namespace ArchiveEpisodesService
                                 }
                                 catch (InvalidOperationException exc2)
                                 {
-                                    Environment.Exit(0);
+                                    Environment.Exit(1);
                                 }
                             }
                         }
@@ -84,7 +84,7 @@ namespace ArchiveEpisodesService
             catch (Exception e)
             {
                 Console.WriteLine(e.StackTrace);
-                Environment.Exit(0);
+                Environment.Exit(1);
             }
         }
     }

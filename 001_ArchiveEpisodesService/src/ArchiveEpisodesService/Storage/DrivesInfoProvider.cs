@@ -10,10 +10,12 @@ namespace ArchiveEpisodesService.Storage
         {
             SelectQuery sq = new SelectQuery($"Win32_Volume");
             using (ManagementObjectSearcher searcher = new ManagementObjectSearcher(sq))
+            using (ManagementObjectCollection volumes = searcher.Get())
             {
-                foreach (var di in searcher.Get())
+                foreach (var di in volumes)
                 {
                     string driveLetter = di.Properties["DriveLetter"].Value as string;
+                    di.Dispose();
                     if (!string.IsNullOrWhiteSpace(driveLetter))
                     {
                         yield return new DriveInfo(driveLetter);

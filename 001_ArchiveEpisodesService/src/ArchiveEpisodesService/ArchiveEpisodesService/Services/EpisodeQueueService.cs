@@ -35,6 +35,8 @@ namespace ArchiveEpisodesService.Services
             var allEpisodes = await DbContext.GetEpisodesAsync();
             var episode = allEpisodes
                 .FirstOrDefault(e => e.Id == episodeId);
+            if (episode == null)
+                return;
 
             episode.Status = episodeStatus;
             await DbContext.UpdateEpisodeAsync(episode);

@@ -12,7 +12,7 @@ namespace ArchiveEpisodesService.Utils
         {
             bool result = true;
 
-            Process proc = new Process();
+            using Process proc = new Process();
             proc.StartInfo = new ProcessStartInfo(pname);
             proc.StartInfo.UseShellExecute = false;
             proc.StartInfo.RedirectStandardOutput = true;
@@ -22,10 +22,12 @@ namespace ArchiveEpisodesService.Utils
             proc.StartInfo.Arguments = pargs;
             proc.Start();
 
-            outputString = proc.StandardOutput.ReadToEnd();
+            var outputReading = proc.StandardOutput.ReadToEndAsync();
+            outputString = string.Empty;
 
             if (proc.WaitForExit(waitTimeoutMs))
             {
+                outputString = outputReading.Result;
                 int exitCode = proc.ExitCode;
                 if (exitCode != 0)
                 {

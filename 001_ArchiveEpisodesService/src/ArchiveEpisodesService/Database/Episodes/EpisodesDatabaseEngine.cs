@@ -22,6 +22,8 @@ internal class EpisodesDatabaseEngine : IEpisodesDbContextProvider, IEpisodesDbS
 
     private readonly ConcurrentQueue<Func<Task>> _tasksToRunAfterEpisodesDbEngineRestarted = new();
 
+    private CancellationTokenSource _tasksLoopCancellation;
+
     public EpisodesDbStatus CurrentStatus { get; private set; } = EpisodesDbStatus.Initializing;
 
     public async Task StartAsync(CancellationToken cancellationToken)
@@ -61,14 +63,25 @@ internal class EpisodesDatabaseEngine : IEpisodesDbContextProvider, IEpisodesDbS
         if (CurrentStatus == EpisodesDbStatus.Initializing)
             CurrentStatus = EpisodesDbStatus.Running;
 
+        _tasksLoopCancellation = new CancellationTokenSource();
+        var tasksLoopToken = _tasksLoopCancellation.Token;
         Task.Run(async () =>
         {
-            while (true)
+            while (!tasksLoopToken.IsCancellationRequested)
             {
                 if (!_tasksToRunAfterEpisodesDbEngineRestarted.IsEmpty)
                 {
                     while (_tasksToRunAfterEpisodesDbEngineRestarted.TryDequeue(out var task))
-                        await task();
+                    {
+                        try
+                        {
+                            await task();
+                        }
+                        catch (Exception ex)
+                        {
+                            Log.Error(ex, "Ошибка задачи после перезапуска EpisodesDatabaseEngine");
+                        }
+                    }
                 }
 
                 await Task.Delay(100);
@@ -79,6 +92,7 @@ internal class EpisodesDatabaseEngine : IEpisodesDbContextProvider, IEpisodesDbS
     public async Task StopAsync(CancellationToken cancellationToken)
     {
         Log.Information("Остановка EpisodesDatabaseEngine");
+        _tasksLoopCancellation?.Cancel();
 
         if (_episodesDbContext != null)
             await _episodesDbContext.DisposeAsync();
