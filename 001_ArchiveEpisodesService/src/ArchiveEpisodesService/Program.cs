@@ -45,8 +45,6 @@ namespace ArchiveEpisodesService
                             options.Protocols = HttpProtocols.Http1AndHttp2;
                         });
                     });
-
-                    webBuilder.UseUrls("http://0.0.0.0:54010");
                 })
             .UseSerilog((hostingContext, loggerConfig) =>
             {
